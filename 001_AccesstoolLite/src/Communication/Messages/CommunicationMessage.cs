@@ -1,0 +1,34 @@
+using SerialPort;
+
+namespace AccesstoolLite.Communication.Messages
+{
+    public class CommunicationMessage : EventManager.Message
+    {
+        public Port Port { get; set; }
+
+        public CommunicationMessage(string topic, Port port)
+            : base(topic)
+        {
+            this.Port = port;
+        }
+
+        public override bool IsJoinable()
+        {
+            return false;
+        }
+
+        public override bool CanJoin(EventManager.Message previousMessage)
+        {
+            return false;
+        }
+
+        public override void Join(EventManager.Message previousMessage)
+        {
+        }
+
+        public override object Clone()
+        {
+            return new CommunicationMessage(Topic, Port);
+        }
+    }
+}

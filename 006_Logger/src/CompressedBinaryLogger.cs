@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using ICSharpCode.SharpZipLib.BZip2;
+
+namespace Logger
+{
+    public class CompressedBinaryLogger : ILogger
+    {
+        private readonly string _basePath;
+
+        private BZip2OutputStream _compressedFile;
+        private FileStream _file;
+        private BinaryFormatter _formatter;
+
+        public CompressedBinaryLogger(string path)
+        {
+            _basePath = path;
+        }
+
+        public void Open()
+        {
+            _file = new FileStream(GenerateUniqueFilePath(_basePath), FileMode.OpenOrCreate);
+            _compressedFile = new BZip2OutputStream(_file);
+            _formatter = new BinaryFormatter();
+        }
+
+        public void Log(LogEntry entry)
+        {
+            _formatter.Serialize(_compressedFile, entry);
+        }
+
+        public void Close()
+        {
+            _compressedFile.Flush();
+            _compressedFile.Close();
+            _file.Close();
+        }
+
+        public string GenerateUniqueFilePath(string path)
+        {
+            return Path.Combine(path, string.Format("log{0}.log", DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss")));
+        }
+    }
+}

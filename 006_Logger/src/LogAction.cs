@@ -1,0 +1,7 @@
+namespace Logger
+{
+    public enum LogAction
+    {
+        Created, Modified, Deleted, Exception
+    }
+}
