@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 
 /*
@@ -11,7 +12,7 @@ using System;
 namespace SerialPort {
 
     /// <summary>
-    /// Called through BeginInvoke on a thread pool thread, never on the read thread.
+    /// Called on a thread pool thread, in the order the replies arrived, never on the read thread.
     /// </summary>
     public delegate void FrameReceivedCallback( SendFrame sentFrame, ReceiveFrame receivedFrame );
     public delegate void FrameTimeoutCallback( SendFrame sentFrame );
@@ -45,6 +46,7 @@ namespace SerialPort {
         private readonly FrameReceivedCallback _receivedCallback;
         private readonly FrameTimeoutCallback _timeoutCallback;
         private readonly FrameErrorCallback _errorCallback;
+        private Task _notification = Task.FromResult( 0 );
 
         public Callback( SendFrame frameSent, FrameReceivedCallback receivedCallback, FrameTimeoutCallback timeoutCallback, FrameErrorCallback errorCallback, int expectedFrames = -1, int callbackLifetime = 5000, int retryCount = 0 ) {
             _receivedCallback = receivedCallback;
@@ -61,20 +63,20 @@ namespace SerialPort {
         public void NotifyReceivedData( ReceiveFrame receivedFrame ) {
             // Unlike the other two notifications, it has no null check, and Port.Send rejects a
             // null callback when frames are expected.
-            _receivedCallback.BeginInvoke( SentFrame, receivedFrame, null, null );
+            _notification = _notification.ContinueWith( t => _receivedCallback( SentFrame, receivedFrame ) );
         }
 
         public void NotifyTimeout() {
             if( _timeoutCallback != null ) {
                 // Asynchronous, so the read loop goes on at once while the caller's code runs on
                 // another thread.
-                _timeoutCallback.BeginInvoke( SentFrame, null, null );
+                _notification = _notification.ContinueWith( t => _timeoutCallback( SentFrame ) );
             }
         }
 
         public void NotifyError( ReceiveFrame receivedFrame ) {
             if( _errorCallback != null ) {
-                _errorCallback.BeginInvoke( SentFrame, receivedFrame, null, null );
+                _notification = _notification.ContinueWith( t => _errorCallback( SentFrame, receivedFrame ) );
             }
         }
     }

@@ -2,6 +2,6 @@ namespace Logger
 {
     public enum LogAction
     {
-        Created, Modified, Deleted, Exception
+        Created, Modified, Deleted, Exception, Error = Exception
     }
 }

@@ -16,6 +16,7 @@ namespace FENRINEX.ApplicationUpdateChecker
         private readonly NetworkCredential _credentials;
         private int _maxProgressValue;
         private int _currentProgressValue;
+        private System.Threading.Tasks.Task _notification = System.Threading.Tasks.Task.FromResult(0);
 
         public string InstallerDownloadPath { get; private set; }
         public Exception Exception { get; private set; }
@@ -110,7 +111,8 @@ namespace FENRINEX.ApplicationUpdateChecker
         {
             if (_downloadProgressUpdatedCallback != null)
             {
-                _downloadProgressUpdatedCallback.BeginInvoke(_maxProgressValue, _currentProgressValue, null, null);
+                int maxValue = _maxProgressValue, currentValue = _currentProgressValue;
+                _notification = _notification.ContinueWith(t => _downloadProgressUpdatedCallback(maxValue, currentValue));
             }
         }
     }

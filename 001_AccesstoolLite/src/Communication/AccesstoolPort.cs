@@ -112,6 +112,11 @@ namespace AccesstoolLite.Communication
             return ++_currentFrameid;
         }
 
+        protected override string AutodetectComName()
+        {
+            return Address;
+        }
+
         /// <summary>
         /// Sums from index 2 up to, but not including, the checksum, which sits three bytes from
         /// the end, before the end marker pair.

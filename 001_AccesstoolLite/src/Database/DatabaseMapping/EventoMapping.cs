@@ -1,5 +1,6 @@
 using System.Data.Entity.ModelConfiguration;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using AccesstoolLite.Database.Model;
 
 namespace AccesstoolLite.Database.DatabaseMapping

@@ -33,7 +33,7 @@ namespace AccesstoolLite.Communication.Operations.SetFecha
 
         private void FrameReceivedCallback(SendFrame sentFrame, ReceiveFrame receivedFrame)
         {
-            var errorCode = receivedFrame.ErrorCode;
+            var errorCode = ((BaseReceiveFrame)receivedFrame).ErrorCode;
             if (errorCode == ErrorCode.Correcto)
             {
                 ComunicationEventManager.Instance.PostMessage(new FrameMessage<SetFechaReceiveFrame>(EVENT_OK, (SetFechaReceiveFrame)receivedFrame));

@@ -52,7 +52,7 @@ namespace AccesstoolLite.Communication.Operations.SetPassword
         {
             _port.Send(new SetPasswordSendFrame(_port.GetNextFrameId(), _passwordActual, _passwordNuevo),
                        FrameReceivedCallback, FrameTimeoutCallback, FrameErrorCallBack,
-                       maxRetries: 1, timeout: 1000);
+                       expectedFrames: 1, timeout: 1000, retryCount: 1);
         }
 
         #region Callbacks

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Logger
+{
+    public interface ILogReader : IEnumerable<LogEntry>
+    {
+    }
+}
