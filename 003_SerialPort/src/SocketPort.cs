@@ -37,7 +37,7 @@ namespace SerialPort {
                 // socket.
                 if( _socket.Connected && _socket.Available > 0 ) {
                     buffer = new byte[_socket.Available];
-                    _socket.Receive( buffer, buffer.Length, SocketFlags.Partial );
+                    _socket.Receive( buffer, buffer.Length, SocketFlags.None );
                 }
             }
             return buffer;

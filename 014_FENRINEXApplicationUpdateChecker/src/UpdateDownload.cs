@@ -60,6 +60,7 @@ namespace FENRINEX.ApplicationUpdateChecker
                 }
 
                 DownloadFile(webResponse.GetResponseStream());
+                _notification.Wait();
             }
             catch (Exception exception)
             {
