@@ -28,7 +28,7 @@ namespace MigrationManagement
 
             //look up all migration types
             var parsers = (from s in AppDomain.CurrentDomain.GetAssemblies().ToList()
-                    from p in s.GetTypes()
+                    from p in LoadableTypes(s)
                     where p.IsSubclassOf(typeof(Migration))
                     select p);
 
@@ -47,6 +47,22 @@ namespace MigrationManagement
             migrationPath.Sort();
 
             return migrationPath;
+        }
+
+        /// <summary>
+        /// The types of an assembly; where some can't be loaded (such as a type of an old library
+        /// that the runtime refuses), the ones that can.
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace AccesstoolLite.Communication.Operations.GetEventos
                     ErrorCode = Enum.IsDefined(typeof (ErrorCode), RawData[5]) ? (ErrorCode) RawData[5] : ErrorCode.ResultCodeNotRecognized;
                 }
             }
-            else
+            else if (IsValid)
             {
                 AccesoConcedido = true;
                 // Date fields are packed BCD: the hex text of each byte is read as decimal, so
