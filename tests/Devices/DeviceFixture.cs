@@ -50,6 +50,9 @@ namespace Tests.Devices
 
         private void Start(Device device, string name)
         {
+            // Links left by an earlier run that was killed would be taken for the new ones.
+            File.Delete("/dev/" + name);
+            File.Delete(DevicePath(name));
             var socat = Process.Start(new ProcessStartInfo("socat", string.Format(
                 "pty,raw,echo=0,link=/dev/{0} pty,raw,echo=0,link={1}", name, DevicePath(name))) { UseShellExecute = false });
             _socats.Add(socat);

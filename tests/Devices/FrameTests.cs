@@ -41,6 +41,8 @@ namespace Tests.Devices
         {
             var a = Path.Combine(Path.GetTempPath(), "accesstool-splitA");
             var b = Path.Combine(Path.GetTempPath(), "accesstool-splitB");
+            File.Delete(a);
+            File.Delete(b);
             var socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + a + " pty,raw,echo=0,link=" + b) { UseShellExecute = false });
             try
             {

@@ -34,6 +34,7 @@ namespace Tests.Logger
             Assert.Equal("Error al abrir el puerto", entries[0].Message);
             Assert.Equal("sin respuesta", Assert.IsType<TimeoutException>(entries[0].ObjectToSerialize).Message);
             Assert.Equal(Enumerable.Range(0, 200), entries.Skip(1).Select(e => (int)e.ObjectToSerialize));
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -56,6 +57,7 @@ namespace Tests.Logger
             Assert.False(File.Exists(oldLog));
             Assert.True(File.Exists(oldText));
             Assert.True(File.Exists(newLog));
+            Directory.Delete(folder, true);
         }
     }
 }

@@ -59,6 +59,7 @@ namespace Tests.Update
                 var finished = Assert.IsType<DownloadPathMessage>(first.Messages.Last());
                 Assert.True(finished.DownloadEnded);
                 Assert.Equal(Installer, File.ReadAllBytes(finished.InstallerDownloadPath));
+                File.Delete(finished.InstallerDownloadPath);
                 var progress = first.Messages.OfType<DownloadProgressMessage>().ToList();
                 Assert.All(progress, p => Assert.Equal(Installer.Length, p.MaxValue));
                 Assert.Equal(Installer.Length, progress.Last().CurrentValue);
