@@ -77,7 +77,7 @@ namespace Obbera.Instrument.Syvevan
         };
     }
 
-    public class Refrigerant558 : Obbera570
+    public class Refrigerant558 : Obbera570.Obbera570
     {
         private readonly EEPID558[] _refrigerantsIDs558 = 
         {

@@ -3,6 +3,7 @@ using System.IO;
 using Common.Logging;
 using Obbera.Base;
 using Obbera.Base.StructureDescription;
+using Obbera.Base.StructureDescription.Enum;
 using Obbera.BusinessObjects.Archive.Interfaces;
 using Obbera.BusinessObjects.Instrument.Interfaces;
 using Obbera.BusinessObjects.Measurement.Interfaces;

@@ -4,6 +4,7 @@ using System.Linq;
 using Common.Logging;
 using System.Resources;
 using Obbera.Base.StructureDescription;
+using Obbera.Base.StructureDescription.Enum;
 using Obbera.Framework.Archive.BL.Interfaces;
 using Obbera.Framework.Archive.BL.Interfaces.Description.Parameters;
 using Obbera.BusinessObjects.Measurement.Interfaces;

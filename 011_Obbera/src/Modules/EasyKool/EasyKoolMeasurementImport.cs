@@ -8,6 +8,7 @@ using Obbera.BusinessObjects.Archive.Interfaces;
 using Obbera.BusinessObjects.Measurement;
 using Obbera.BusinessObjects.Measurement.Interfaces;
 using Obbera.Base.StructureDescription;
+using Obbera.Base.StructureDescription.Enum;
 using System.IO;
 
 namespace Obbera.Modules.EasyKool

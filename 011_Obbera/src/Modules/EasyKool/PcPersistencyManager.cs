@@ -6,12 +6,14 @@ using Obbera.BusinessObjects.Archive;
 using Obbera.BusinessObjects.Instrument.Interfaces;
 using Obbera.BusinessObjects.Measurement;
 using Obbera.BusinessObjects.Measurement.Interfaces;
+using Obbera.Framework.Archive.DA;
 using Obbera.Framework.Archive.DA.Interfaces;
 using Obbera.Framework.Archive.DA.Interfaces.Description;
 using Obbera.Framework.Archive.DA.OleDb;
 using Obbera.Modules.Interfaces;
 using Obbera.Framework.Archive.BL.Interfaces;
 using Obbera.Base.StructureDescription;
+using Obbera.Base.StructureDescription.Enum;
 using Obbera.Framework.Archive.BL.Interfaces.Description.Parameters;
 
 namespace Obbera.Modules.EasyKool
