@@ -3,6 +3,7 @@ using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
 using AccesstoolLite.Modules.Devices;
+using AccesstoolLite.Modules.Generics;
 using AccesstoolLite.Modules.Information;
 using AccesstoolLite.Modules.Shell.Views;
 using AccesstoolLite.Services;
@@ -38,6 +39,7 @@ namespace AccesstoolLite
             var moduleCatalog = (ModuleCatalog) ModuleCatalog;
 
             // Módulos del sistema
+            moduleCatalog.AddModule(typeof (GenericModule));
             moduleCatalog.AddModule(typeof (InformationModule));
             moduleCatalog.AddModule(typeof (DevicesModule));
         }

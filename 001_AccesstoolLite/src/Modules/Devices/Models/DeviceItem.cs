@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using AccesstoolLite.Database.Model;
-using AccesstoolLite.Presentation.Interfaces;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Unity;

@@ -109,17 +109,15 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
             var deviceItemDetected = (from d in Devices where d.NumeroSerie.Equals(deviceInfoFrame.NumeroSerie) select d).FirstOrDefault();
             var deviceInfoDevice = (from d in ServiceLocator.DatabaseContext.Devices where d.NumeroSerie.Equals(deviceInfoFrame.NumeroSerie) select d).FirstOrDefault();
 
-            // A device missing from the database shows as Unregistered. A detected, registered
-            // device is still set to Offline here.
-            var deviceStatus = deviceInfoDevice == null ? DeviceStatus.Unregistered : DeviceStatus.Offline;
+            // A device missing from the database shows as Unregistered; a detected, registered one
+            // is Connected.
+            var deviceStatus = deviceInfoDevice == null ? DeviceStatus.Unregistered : DeviceStatus.Connected;
 
             if (deviceItemDetected != null)
             {
                 deviceItemDetected.Status = deviceStatus;
                 deviceItemDetected.IsUpdatingStatus = false;
                 deviceItemDetected.LastConnectionDate = deviceInfoFrame.Fecha.ToString("dd/MM/yyyy HH:mm");
-                // The tag flag is not copied onto an existing device, only onto a newly created
-                // one.
                 deviceItemDetected.Device.VersionHardware = deviceInfoFrame.VersionHardware.ToString(2);
                 deviceItemDetected.Device.VersionFirmware = deviceInfoFrame.VersionFirmware.ToString(2);
                 deviceItemDetected.Device.VersionBoot = deviceInfoFrame.VersionBoot.ToString(2);
@@ -128,6 +126,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
                 deviceItemDetected.Device.IsEmisorCanal2Enabled = deviceInfoFrame.IsEmisorCanal2Enabled;
                 deviceItemDetected.Device.IsEmisorCanal3Enabled = deviceInfoFrame.IsEmisorCanal3Enabled;
                 deviceItemDetected.Device.IsEmisorCanal4Enabled = deviceInfoFrame.IsEmisorCanal4Enabled;
+                deviceItemDetected.Device.IsTagCanal1Enabled = deviceInfoFrame.IsTagCanal1Enabled;
                 // Saves the whole shared context, so any other pending changes are written as
                 // well.
                 ServiceLocator.DatabaseContext.SaveChanges();
@@ -139,7 +138,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
                 if (deviceInfoDevice == null)
                     deviceInfoDevice = Device.CreateDevice(deviceInfoFrame.TipoDevice, deviceInfoFrame.NumeroSerie, deviceInfoFrame.VersionHardware, deviceInfoFrame.VersionFirmware, deviceInfoFrame.VersionBoot,
                                                            deviceInfoFrame.VersionSoftware, String.Empty, String.Empty, deviceInfoFrame.IsEmisorCanal1Enabled, deviceInfoFrame.IsEmisorCanal2Enabled, deviceInfoFrame.IsEmisorCanal3Enabled,
-                                                           deviceInfoFrame.IsEmisorCanal4Enabled, deviceInfoFrame.IsTagCanal1Enabled);
+                                                           deviceInfoFrame.IsEmisorCanal4Enabled, deviceInfoFrame.IsTagCanal1Enabled, null);
                 Devices.Add(new DeviceItem(deviceInfoDevice, deviceStatus, deviceInfoFrame.Fecha.ToString("dd/MM/yyyy HH:mm:ss")));
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
+using AccesstoolLite.Database.Data;
 using AccesstoolLite.Modules.Devices.ViewModels;
 
 namespace AccesstoolLite.Modules.Devices.Views
@@ -47,6 +48,21 @@ namespace AccesstoolLite.Modules.Devices.Views
             // Si el grid interno tiene un scrollviewer...
             if (scrollViewer != null)
                 scrollViewer.ScrollToEnd();
+        }
+
+        // Hands the grid's selection to the view model, whose DeleteSelectedEventosCommand deletes
+        // SelectedEventos; an event removed from Eventos leaves the selection here as well.
+        private void OnEventosSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var viewModel = (DeviceEventosViewModel)DataContext;
+
+            foreach (EventoItem item in e.RemovedItems)
+                viewModel.SelectedEventos.Remove(item);
+
+            foreach (EventoItem item in e.AddedItems)
+                viewModel.SelectedEventos.Add(item);
+
+            viewModel.DeleteSelectedEventosCommand.RaiseCanExecuteChanged();
         }
 
     }

@@ -33,10 +33,8 @@ namespace AccesstoolLite.Modules.Generics.Views {
         }
 
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e) {
-            // Restyles only on the "CurrentProcessType" notification, while SetStyle reads
-            // ProcessType; if the view model raises a different name for that property, the panel
-            // never restyles.
-            if (e.PropertyName == "CurrentProcessType") {
+            // Restyles on the "ProcessType" notification, the property SetStyle reads.
+            if (e.PropertyName == "ProcessType") {
                 this.SetStyle();
             }
         }

@@ -124,6 +124,9 @@ namespace AccesstoolLite.Modules.Information.ViewModels
         [EventListener("UpdateCheckOperation", "UpdateCheckOperationFinished")]
         void OnUpdateCheckOperationFinished(object data)
         {
+            _updateCheckOperation.UnrouteEvents(this);
+            IsUpdateCheckOperationRunning = false;
+
             var dataMessage = (VersionInfoMessage) data;
 
             if (dataMessage.VersionInfo.LatestVersion <= _applicationInfo.Version)
@@ -144,6 +147,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
         void OnUpdateCheckOperationError(object data)
         {
             _updateCheckOperation.UnrouteEvents(this);
+            IsUpdateCheckOperationRunning = false;
 
             var dataMessage = (ExceptionMessage) data;
 
@@ -166,7 +170,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
                                   "Comprobando actualizaciones disponibles");
             _notifyErrors = notifyErrors;
 
-            _updateCheckOperation = new UpdateCheckOperation("http://www.belritix.com/uploads/accesstoollite-last-version.xml");
+            _updateCheckOperation = new UpdateCheckOperation(ApplicationInfo.LATEST_VERSION_INFO_URL);
             _updateCheckOperation.RouteEvents(this);
             CommandManager.CommandManager.Instance.EnqueueCommand(_updateCheckOperation, this);
         }
@@ -180,7 +184,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
         {
             try
             {
-                Process.Start("http://www.belritix.com");
+                Process.Start(ApplicationInfo.BELRITIX_WEB_URL);
             }
             catch (Exception ex)
             {

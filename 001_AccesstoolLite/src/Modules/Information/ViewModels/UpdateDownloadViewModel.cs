@@ -179,6 +179,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
         private void OnUpdateDownloadOperationError(object data)
         {
             var message = (ExceptionMessage)data;
+            IsUpdateDownloadOperationRunning = false;
             _downloadMessageViewModel.SetMessageData(true, ProcessType.ProcessError, message.Exception.Message);
         }
 

@@ -1,0 +1,11 @@
+namespace AccesstoolLite.Modules.Devices.Models
+{
+    public enum DeviceStatus
+    {
+        Connected,
+        OperationRunning,
+        ConfigurationPending,
+        Offline,
+        Unregistered
+    }
+}

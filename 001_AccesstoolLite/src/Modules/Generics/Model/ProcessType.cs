@@ -1,0 +1,14 @@
+namespace AccesstoolLite.Modules.Generics.Model
+{
+    public enum ProcessType
+    {
+        None,
+        ProcessInfo,
+        ProcessOk,
+        ProcessError,
+        ProcessWarning,
+        ProcessWorkingSimple,
+        ProcessWorkingActivity,
+        ProcessWorkingProgress
+    }
+}
