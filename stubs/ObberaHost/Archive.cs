@@ -347,8 +347,9 @@ namespace Obbera.BusinessObjects.Archive
             }
             if (node.IsArchiveNode)
             {
-                FrameworkNodeDescription.Data.GuidParameter = Add(StringParameters, StringAttributeType.Guid, frameworkGroup);
+                Add(StringParameters, StringAttributeType.Guid, frameworkGroup);
                 Add(StringParameters, StringAttributeType.Refrigerant, frameworkGroup);
+                FrameworkNodeDescription.Data.GuidParameter = StringParameters.ObberaFrameworkParameters[Converter.TypeToString(StringAttributeType.Guid)];
             }
             if (node.NodeType == NodeType.Measurement)
             {
@@ -362,14 +363,13 @@ namespace Obbera.BusinessObjects.Archive
             }
         }
 
-        private static ParameterDescription Add<T>(ParameterDescriptions<T> descriptions, System.Enum attributeType, int groupIndex) where T : class, IParameterDescription
+        private static void Add<T>(ParameterDescriptions<T> descriptions, System.Enum attributeType, int groupIndex) where T : class, IParameterDescription
         {
             var key = Converter.TypeToString(attributeType);
             if (!descriptions.ObberaFrameworkParameters.ContainsKey(key))
             {
                 descriptions.ObberaFrameworkParameters[key] = new ParameterDescription(key, groupIndex) as T;
             }
-            return (ParameterDescription)(object)descriptions.ObberaFrameworkParameters[key];
         }
     }
 
