@@ -180,17 +180,18 @@ namespace AccesstoolDevice
                     Reply(id, function, info);
                     break;
                 case GetEventos:
-                    if (PasswordMatches(data))
+                    var matches = PasswordMatches(data);
+                    if (matches)
                     {
                         foreach (var stored in Events)
                         {
                             Reply(id, function, EventData(stored));
                         }
                     }
-                    Reply(id, function, new[] { PasswordMatches(data) ? Ok : PasswordIncorrecto });
+                    Reply(id, function, new[] { matches ? Ok : PasswordIncorrecto });
                     break;
                 case SetPassword:
-                    var matches = PasswordMatches(data);
+                    matches = PasswordMatches(data);
                     if (matches)
                     {
                         Password = Encoding.ASCII.GetString(data, 6, data.Length - 6);
