@@ -45,14 +45,16 @@ namespace SerialPort {
 
         /// <summary>
         /// The read thread starts only after OpenPort succeeds; if OpenPort throws, the flag stays
-        /// false and no thread is created.
+        /// false and no thread is created. A port already open keeps its one read thread.
         /// </summary>
         public void Open() {
             try {
                 OpenPort();
-                _hayPuertoAbierto = true;
-                _threadLecturaBytes = new Thread( Read ) { Priority = ThreadPriority.Normal, IsBackground = true };
-                _threadLecturaBytes.Start();
+                if( !_hayPuertoAbierto ) {
+                    _hayPuertoAbierto = true;
+                    _threadLecturaBytes = new Thread( Read ) { Priority = ThreadPriority.Normal, IsBackground = true };
+                    _threadLecturaBytes.Start();
+                }
             }
             catch( Exception ) {
                 throw;
