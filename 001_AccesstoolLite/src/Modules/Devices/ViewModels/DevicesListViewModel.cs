@@ -102,44 +102,47 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         /// </summary>
         private void OnDeviceDetected(object sender, FrameEventArgs<GetDeviceInfoReceiveFrame> e)
         {
-            var deviceInfoFrame = e.Frames[0];
-
-            // Devices are matched by serial number, both in the on-screen list and in the
-            // database.
-            var deviceItemDetected = (from d in Devices where d.NumeroSerie.Equals(deviceInfoFrame.NumeroSerie) select d).FirstOrDefault();
-            var deviceInfoDevice = (from d in ServiceLocator.DatabaseContext.Devices where d.NumeroSerie.Equals(deviceInfoFrame.NumeroSerie) select d).FirstOrDefault();
-
-            // A device missing from the database shows as Unregistered; a detected, registered one
-            // is Connected.
-            var deviceStatus = deviceInfoDevice == null ? DeviceStatus.Unregistered : DeviceStatus.Connected;
-
-            if (deviceItemDetected != null)
+            // The event manager joins the detections that arrive while one is still waiting, so
+            // every frame is a device.
+            foreach (var deviceInfoFrame in e.Frames)
             {
-                deviceItemDetected.Status = deviceStatus;
-                deviceItemDetected.IsUpdatingStatus = false;
-                deviceItemDetected.LastConnectionDate = deviceInfoFrame.Fecha.ToString("dd/MM/yyyy HH:mm");
-                deviceItemDetected.Device.VersionHardware = deviceInfoFrame.VersionHardware.ToString(2);
-                deviceItemDetected.Device.VersionFirmware = deviceInfoFrame.VersionFirmware.ToString(2);
-                deviceItemDetected.Device.VersionBoot = deviceInfoFrame.VersionBoot.ToString(2);
-                deviceItemDetected.Device.VersionSoftware = deviceInfoFrame.VersionSoftware.ToString(2);
-                deviceItemDetected.Device.IsEmisorCanal1Enabled = deviceInfoFrame.IsEmisorCanal1Enabled;
-                deviceItemDetected.Device.IsEmisorCanal2Enabled = deviceInfoFrame.IsEmisorCanal2Enabled;
-                deviceItemDetected.Device.IsEmisorCanal3Enabled = deviceInfoFrame.IsEmisorCanal3Enabled;
-                deviceItemDetected.Device.IsEmisorCanal4Enabled = deviceInfoFrame.IsEmisorCanal4Enabled;
-                deviceItemDetected.Device.IsTagCanal1Enabled = deviceInfoFrame.IsTagCanal1Enabled;
-                // Saves the whole shared context, so any other pending changes are written as
-                // well.
-                ServiceLocator.DatabaseContext.SaveChanges();
-            }
-            else
-            {
-                // A device not in the database is built in memory only; it is not added to the
-                // context or saved here.
-                if (deviceInfoDevice == null)
-                    deviceInfoDevice = Device.CreateDevice(deviceInfoFrame.TipoDevice, deviceInfoFrame.NumeroSerie, deviceInfoFrame.VersionHardware, deviceInfoFrame.VersionFirmware, deviceInfoFrame.VersionBoot,
-                                                           deviceInfoFrame.VersionSoftware, String.Empty, String.Empty, deviceInfoFrame.IsEmisorCanal1Enabled, deviceInfoFrame.IsEmisorCanal2Enabled, deviceInfoFrame.IsEmisorCanal3Enabled,
-                                                           deviceInfoFrame.IsEmisorCanal4Enabled, deviceInfoFrame.IsTagCanal1Enabled, null);
-                Devices.Add(new DeviceItem(deviceInfoDevice, deviceStatus, deviceInfoFrame.Fecha.ToString("dd/MM/yyyy HH:mm:ss")));
+                // Devices are matched by serial number, both in the on-screen list and in the
+                // database.
+                var deviceItemDetected = (from d in Devices where d.NumeroSerie.Equals(deviceInfoFrame.NumeroSerie) select d).FirstOrDefault();
+                var deviceInfoDevice = (from d in ServiceLocator.DatabaseContext.Devices where d.NumeroSerie.Equals(deviceInfoFrame.NumeroSerie) select d).FirstOrDefault();
+
+                // A device missing from the database shows as Unregistered; a detected, registered one
+                // is Connected.
+                var deviceStatus = deviceInfoDevice == null ? DeviceStatus.Unregistered : DeviceStatus.Connected;
+
+                if (deviceItemDetected != null)
+                {
+                    deviceItemDetected.Status = deviceStatus;
+                    deviceItemDetected.IsUpdatingStatus = false;
+                    deviceItemDetected.LastConnectionDate = deviceInfoFrame.Fecha.ToString("dd/MM/yyyy HH:mm");
+                    deviceItemDetected.Device.VersionHardware = deviceInfoFrame.VersionHardware.ToString(2);
+                    deviceItemDetected.Device.VersionFirmware = deviceInfoFrame.VersionFirmware.ToString(2);
+                    deviceItemDetected.Device.VersionBoot = deviceInfoFrame.VersionBoot.ToString(2);
+                    deviceItemDetected.Device.VersionSoftware = deviceInfoFrame.VersionSoftware.ToString(2);
+                    deviceItemDetected.Device.IsEmisorCanal1Enabled = deviceInfoFrame.IsEmisorCanal1Enabled;
+                    deviceItemDetected.Device.IsEmisorCanal2Enabled = deviceInfoFrame.IsEmisorCanal2Enabled;
+                    deviceItemDetected.Device.IsEmisorCanal3Enabled = deviceInfoFrame.IsEmisorCanal3Enabled;
+                    deviceItemDetected.Device.IsEmisorCanal4Enabled = deviceInfoFrame.IsEmisorCanal4Enabled;
+                    deviceItemDetected.Device.IsTagCanal1Enabled = deviceInfoFrame.IsTagCanal1Enabled;
+                    // Saves the whole shared context, so any other pending changes are written as
+                    // well.
+                    ServiceLocator.DatabaseContext.SaveChanges();
+                }
+                else
+                {
+                    // A device not in the database is built in memory only; it is not added to the
+                    // context or saved here.
+                    if (deviceInfoDevice == null)
+                        deviceInfoDevice = Device.CreateDevice(deviceInfoFrame.TipoDevice, deviceInfoFrame.NumeroSerie, deviceInfoFrame.VersionHardware, deviceInfoFrame.VersionFirmware, deviceInfoFrame.VersionBoot,
+                                                               deviceInfoFrame.VersionSoftware, String.Empty, String.Empty, deviceInfoFrame.IsEmisorCanal1Enabled, deviceInfoFrame.IsEmisorCanal2Enabled, deviceInfoFrame.IsEmisorCanal3Enabled,
+                                                               deviceInfoFrame.IsEmisorCanal4Enabled, deviceInfoFrame.IsTagCanal1Enabled, null);
+                    Devices.Add(new DeviceItem(deviceInfoDevice, deviceStatus, deviceInfoFrame.Fecha.ToString("dd/MM/yyyy HH:mm:ss")));
+                }
             }
         }
 
