@@ -126,6 +126,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
         {
             _updateCheckOperation.UnrouteEvents(this);
             IsUpdateCheckOperationRunning = false;
+            SetProcessMessageData(ProcessType.None, Visibility.Collapsed, string.Empty);
 
             var dataMessage = (VersionInfoMessage) data;
 
