@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net.Sockets;
 
@@ -15,8 +16,9 @@ namespace SerialPort {
 
         protected override void OpenPort() {
             lock (_socket) {
-                // Connect blocks the caller until it succeeds or throws.
-                _socket.Connect(_host, _port);
+                // Blocks the caller until it succeeds or throws. A socket that Close disconnected
+                // can only be connected again through BeginConnect.
+                _socket.EndConnect(_socket.BeginConnect(_host, _port, null, null));
             }
         }
 
@@ -37,7 +39,7 @@ namespace SerialPort {
                 // socket.
                 if( _socket.Connected && _socket.Available > 0 ) {
                     buffer = new byte[_socket.Available];
-                    _socket.Receive( buffer, buffer.Length, SocketFlags.None );
+                    Array.Resize( ref buffer, _socket.Receive( buffer, buffer.Length, SocketFlags.None ) );
                 }
             }
             return buffer;

@@ -47,35 +47,58 @@ namespace Tests.SerialPort
             protected override bool IsFrameValid(List<byte> alreadyReceived) { return true; }
         }
 
-        /// <summary>The peer on 127.0.0.1: counts the frames it gets and answers each when asked to.</summary>
+        /// <summary>The peer on 127.0.0.1: takes one connection after another, counts the frames it gets and answers each when asked to.</summary>
         private static TcpListener StartPeer(bool answer, List<byte> received)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() =>
             {
-                using (var client = listener.AcceptTcpClient())
+                try
                 {
-                    var stream = client.GetStream();
-                    var buffer = new byte[4];
                     while (true)
                     {
-                        var read = 0;
-                        while (read < 4)
+                        using (var client = listener.AcceptTcpClient())
                         {
-                            var n = stream.Read(buffer, read, 4 - read);
-                            if (n <= 0) return;
-                            read += n;
-                        }
-                        lock (received) { received.Add(buffer[1]); }
-                        if (answer)
-                        {
-                            stream.Write(new byte[] { 0x55, 0x02, buffer[1], 0x5A, 0x03 }, 0, 5);
+                            var stream = client.GetStream();
+                            var buffer = new byte[4];
+                            while (ReadFrame(stream, buffer))
+                            {
+                                lock (received) { received.Add(buffer[1]); }
+                                if (answer)
+                                {
+                                    stream.Write(new byte[] { 0x55, 0x02, buffer[1], 0x5A, 0x03 }, 0, 5);
+                                }
+                            }
                         }
                     }
                 }
+                catch (SocketException)
+                {
+                    // The test stopped the listener.
+                }
             }) { IsBackground = true }.Start();
             return listener;
+        }
+
+        private static bool ReadFrame(NetworkStream stream, byte[] buffer)
+        {
+            for (var read = 0; read < 4; )
+            {
+                var n = stream.Read(buffer, read, 4 - read);
+                if (n <= 0) return false;
+                read += n;
+            }
+            return true;
+        }
+
+        private static TestReceiveFrame SendAndWait(TestSocketPort port, long id)
+        {
+            TestReceiveFrame reply = null;
+            var done = new ManualResetEventSlim();
+            port.Send(new TestSendFrame(id), (s, r) => { reply = (TestReceiveFrame)r; done.Set(); }, s => { }, (s, r) => { }, 1, 2000);
+            Assert.True(done.Wait(5000));
+            return reply;
         }
 
         [Fact]
@@ -85,17 +108,19 @@ namespace Tests.SerialPort
             var listener = StartPeer(true, received);
             var port = new TestSocketPort(((IPEndPoint)listener.LocalEndpoint).Port);
             port.Open();
-            var replies = new List<TestReceiveFrame>();
-            var done = new ManualResetEventSlim();
 
-            port.Send(new TestSendFrame(7), (s, r) => { replies.Add((TestReceiveFrame)r); done.Set(); }, s => { }, (s, r) => { }, 1, 2000);
+            var reply = SendAndWait(port, 7);
 
-            Assert.True(done.Wait(5000));
+            port.Close();
+            Assert.Equal(7, reply.Id);
+            Assert.Equal(0x5A, reply.Payload);
+            Assert.Same(port, reply.OriginPort);
+
+            // A closed port opens again on the same socket.
+            port.Open();
+            Assert.Equal(8, SendAndWait(port, 8).Id);
             port.Close();
             listener.Stop();
-            Assert.Equal(7, replies.Single().Id);
-            Assert.Equal(0x5A, replies.Single().Payload);
-            Assert.Same(port, replies.Single().OriginPort);
         }
 
         [Fact]
