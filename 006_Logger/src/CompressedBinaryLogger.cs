@@ -39,7 +39,14 @@ namespace Logger
 
         public string GenerateUniqueFilePath(string path)
         {
-            return Path.Combine(path, string.Format("log{0}.log", DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss")));
+            var name = string.Format("log{0}", DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss"));
+            // A logger opened in the same second as another gets a numbered name of its own.
+            var filePath = Path.Combine(path, name + ".log");
+            for (var i = 1; File.Exists(filePath); i++)
+            {
+                filePath = Path.Combine(path, string.Format("{0}-{1}.log", name, i));
+            }
+            return filePath;
         }
     }
 }

@@ -15,16 +15,22 @@ namespace Logger
             Entries = new List<LogEntry>();
 
             var file = new FileStream(path, FileMode.Open);
-            var compressedFile = new BZip2InputStream(file);
-            var formatter = new BinaryFormatter();
-
-            while (compressedFile.Position < compressedFile.Length)
+            try
             {
-                Entries.Add((LogEntry)formatter.Deserialize(compressedFile));
-            }
+                var compressedFile = new BZip2InputStream(file);
+                var formatter = new BinaryFormatter();
 
-            file.Close();
-            compressedFile.Close();
+                while (compressedFile.Position < compressedFile.Length)
+                {
+                    Entries.Add((LogEntry)formatter.Deserialize(compressedFile));
+                }
+
+                compressedFile.Close();
+            }
+            finally
+            {
+                file.Close();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()

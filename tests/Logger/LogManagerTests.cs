@@ -38,6 +38,26 @@ namespace Tests.Logger
         }
 
         [Fact]
+        public void LoggersOpenedTogetherWriteFilesOfTheirOwn()
+        {
+            var folder = NewFolder();
+            var manager = new LogManager(folder);
+            manager.CreateLogger<CompressedBinaryLogger>("Dispositivos").Log(new LogEntry(LogAction.Created, "dispositivo", 1));
+            manager.CreateLogger<CompressedBinaryLogger>("Eventos").Log(new LogEntry(LogAction.Created, "evento", 2));
+            manager.GetLogger("Eventos").Log(new LogEntry(LogAction.Deleted, "evento", 3));
+            manager.CloseAll();
+
+            var entries = Directory.GetFiles(folder)
+                .Select(file => LogManager.CreateReader<CompressedBinaryReader>(file).Select(e => (int)e.ObjectToSerialize).ToList())
+                .OrderBy(list => list.Count).ToList();
+
+            Assert.Equal(2, entries.Count);
+            Assert.Equal(new[] { 1 }, entries[0]);
+            Assert.Equal(new[] { 2, 3 }, entries[1]);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void DeleteOldLogsKeepsNewFilesAndOtherExtensions()
         {
             var folder = NewFolder();
