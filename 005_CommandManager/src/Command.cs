@@ -1,10 +1,10 @@
 using System;
+using System.Threading;
 
 namespace CommandManager {
   public abstract class Command {
     /// <summary>
-    /// The increment is not atomic, so commands constructed concurrently may share an Id and then
-    /// compare equal.
+    /// Raised atomically, so commands constructed concurrently still get Ids of their own.
     /// </summary>
     protected static volatile int refCount = 0;
     protected volatile bool running = false;
@@ -14,7 +14,7 @@ namespace CommandManager {
 
     public Command(string name) {
       Name = name;
-      Id = Command.refCount++;
+      Id = Interlocked.Increment(ref Command.refCount) - 1;
       running = false;
     }
 

@@ -52,13 +52,14 @@ namespace CommandManager {
 
     /// <summary>
     /// Joins the batch now running instead of waiting in the queue; no started event is posted for
-    /// commands added this way.
+    /// commands added this way. As in Run, the command is started before it is listed, so the
+    /// manager thread never joins a command that has not started.
     /// </summary>
     public void AddCommandToCurrentBatch(Command command, Object client) {
       lock (currentCommands) {
+        command.Start();
         currentCommands.Add(command);
       }
-      command.Start();
     }
 
     private void FireCommandStartedEvent(Command command) {
