@@ -173,8 +173,8 @@ namespace Obbera.Base.StructureDescription.EasyKool
             // NodeTypePath defaults to "00000" and is the only attribute here passed true as the
             // last argument; it is hidden below.
             StringAttribute AttributeNodeTypePath = MeasurementNodeDescription.AddStringAttribute(index, 100 /*keyCode*/, StringAttributeType.NodeTypePath, 40, "00000", true);
-            // UserSettings uses the same key code 100 as NodeTypePath.
-            StringAttribute AttributeUserSettings = MeasurementNodeDescription.AddStringAttribute(index, 100 /*keyCode*/, StringAttributeType.UserSettings, 500, "", false);
+            // UserSettings takes the next free key code, so that it is not stored under NodeTypePath's.
+            StringAttribute AttributeUserSettings = MeasurementNodeDescription.AddStringAttribute(index, 130 /*keyCode*/, StringAttributeType.UserSettings, 500, "", false);
             // Probe offset ranges from -10000 to 10000 with 2 decimal places and defaults to 0; it
             // is hidden and read-only.
             FloatAttribute AttributeProbeOffset = MeasurementNodeDescription.AddFloatAttribute(index, 110 /*keyCode*/, FloatAttributeType.ProbeOffset,

@@ -214,11 +214,12 @@ namespace Obbera.Instrument.Syvevan
         }
 
         /// <summary>
-        /// Always returns the id of the first slot, whatever count is passed in.
+        /// Returns the id of the last used slot, which holds record 0 and is the one the set path
+        /// makes active.
         /// </summary>
         public ushort GetCurrentRefrigerant(int numberOfRefrigerants)
         {
-            return (ushort)_refrigerantsIDs558[0];
+            return (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
         }
 
         /// <summary>
@@ -561,14 +562,14 @@ namespace Obbera.Instrument.Syvevan
                     returnValue[2] = (byte)(129);
                     returnValue[3] = (byte)(129 >> 8);
 
-                    // The image keeps slot order, so record i comes from slot i. This differs from
-                    // the set path, where record 0 goes to the last slot.
+                    // As on the set path, record 0 comes from the last slot and record i from
+                    // slot i - 1, so an image written and read back keeps its order.
                     for (int i = 0; i < maxRef; i++)
                     {
                         try
                         {
                             var byRef = ReadEepID(EEPOffset.Standard, 
-                                this._refrigerantsIDs558[i], 0x7f);
+                                this._refrigerantsIDs558[(i + maxRef - 1) % maxRef], 0x7f);
                             
                             if (byRef == null)
                                 ThrowError(DeviceError.CouldNotReadRefrigerantList);
@@ -605,129 +606,135 @@ namespace Obbera.Instrument.Syvevan
                 lock (lockObj)
                 {
                     var oldTimeout = _obberaProtokoll.Transactor.InitialTimeout;
-                    // The timeout is raised to 5000 while the list is written. It is restored only
-                    // on success, so an exception leaves the raised timeout in place.
+                    // The timeout is raised to 5000 while the list is written. It is restored
+                    // whether the write succeeds or throws.
                     _obberaProtokoll.Transactor.InitialTimeout = 5000;
+                    try
+                    {
                     
-                    if (value.Length < 4)
-                        ThrowError(DeviceError.IncorrectFileFormat);
+                        if (value.Length < 4)
+                            ThrowError(DeviceError.IncorrectFileFormat);
 
-                    var numberOfRefrigerants = BitConverter.ToInt16(value, 0);
-                    var refSize = BitConverter.ToInt16(value, 2);
-                    if (refSize != 129)
-                        ThrowError(DeviceError.IncorrectFileFormat);
+                        var numberOfRefrigerants = BitConverter.ToInt16(value, 0);
+                        var refSize = BitConverter.ToInt16(value, 2);
+                        if (refSize != 129)
+                            ThrowError(DeviceError.IncorrectFileFormat);
 
-                    if (value.Length != (4 + numberOfRefrigerants * refSize))
-                        ThrowError(DeviceError.IncorrectFileFormat);
+                        if (value.Length != (4 + numberOfRefrigerants * refSize))
+                            ThrowError(DeviceError.IncorrectFileFormat);
 
-                    // The count is clamped to 42 after the length check, so extra records in the
-                    // image are ignored.
-                    if (numberOfRefrigerants > 42)
-                        numberOfRefrigerants = 42;
+                        // The count is clamped to 42 after the length check, so extra records in the
+                        // image are ignored.
+                        if (numberOfRefrigerants > 42)
+                            numberOfRefrigerants = 42;
 
-                    if (numberOfRefrigerants == 0)
-                        ThrowError(DeviceError.IncorrectFileFormat);
+                        if (numberOfRefrigerants == 0)
+                            ThrowError(DeviceError.IncorrectFileFormat);
                         
-                    Log.Info(m => m("number of refrigerants: " + numberOfRefrigerants)); 
+                        Log.Info(m => m("number of refrigerants: " + numberOfRefrigerants)); 
 
-                    // write number of refrigerants
-                    var byRef = new byte[2];
-                    var tmp = (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
-                    byRef[0] = (byte)((tmp) & 0xFF);
-                    byRef[1] = (byte)((tmp >> 8) & 0xFF);
-                    if (!this.WriteEepID(EEPOffset.Standard, EEPID558.NoOfRefrigerants, byRef))
-                        ThrowError(DeviceError.CouldNotReadRefrigerantList);
-
-                        
-                    // The display block is fixed at 512 bytes. That fits 2 + 10 * 42 = 422 bytes
-                    // but not the full 61 slots.
-                    var byInfo = new byte[512];
-                    for (int i = 0; i < byInfo.Length; i++) 
-                        byInfo[i] = 0;
-
-                    byInfo[0] = (byte)numberOfRefrigerants;
-                        
-                    for (int i = 0; i < numberOfRefrigerants - 1; i++)
-                    {
-                        tmp = (ushort)_refrigerantsIDs558[i];
-                        byInfo[2 + 10 * i] = (byte)((tmp) & 0xFF);
-                        byInfo[2 + 10 * i + 1] = (byte)((tmp >> 8) & 0xFF);
-                        for (int k = 0; k < 8; k++)
-                        {
-                            byInfo[2 + 10 * i + 2 + k] = value[14 + k + (i + 1) * 129];
-                        }
-                    }
-
-                    // Need to replace the '?' in last refrigerant
-                    for (int i = 0; i < 20; i++)
-                    {
-                        // This runs before byRefLast is copied, so the last slot stores '-' where
-                        // the image had '?'.
-                        if (value[4 + i] == '?') value[4 + i] = (byte)'-';
-                    }
-                    tmp = (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
-                    byInfo[2 + 10 * (numberOfRefrigerants - 1)] = (byte)((tmp) & 0xFF);
-                    byInfo[2 + 10 * (numberOfRefrigerants - 1) + 1] = (byte)((tmp >> 8) & 0xFF);
-                    for (int i = 0; i < 8; i++)
-                    {
-                        byInfo[2 + 10 * (numberOfRefrigerants - 1) + 2 + i] = value[4 + i];
-                    }
-
-                    // write info refrigerants
-                    if (!this.WriteEepID(EEPOffset.Standard, EEPID558.InfoRefrigerant, byInfo))
-                        ThrowError(DeviceError.CouldNotReadRefrigerantList);
-
-                    // write all refrigerants
-                    Log.Info("write all refrigerants");
-                    for (int i = 0; i < numberOfRefrigerants - 1; i++)
-                    {
-                        byte[] byRefNormal = new byte[127];
-                        for (int k = 0; k < 127; k++)
-                        {
-                            byRefNormal[k] = value[4 + k + (i + 1) * 129];
-                        }
-
-                        var refName = new byte[10];
-                        for (int k = 0; k < 10; k++)
-                        {
-                            refName[k] = byRefNormal[k];
-                        }
-
-                        Log.Info("Refrigerant " + Codepage.CP437ToString(refName));
-                        // wrtie refrigerants 
-                        if (!WriteEepID(EEPOffset.Standard, _refrigerantsIDs558[i], byRefNormal))
+                        // write number of refrigerants
+                        var byRef = new byte[2];
+                        var tmp = (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
+                        byRef[0] = (byte)((tmp) & 0xFF);
+                        byRef[1] = (byte)((tmp >> 8) & 0xFF);
+                        if (!this.WriteEepID(EEPOffset.Standard, EEPID558.NoOfRefrigerants, byRef))
                             ThrowError(DeviceError.CouldNotReadRefrigerantList);
-                    }
 
-                    // write last Refrigerant
-                    var byRefLast = new byte[127];
-                    for (int i = 0; i < 127; i++)
-                    {
-                        byRefLast[i] = value[4 + i];
-                    }
+                        
+                        // The display block is fixed at 512 bytes. That fits 2 + 10 * 42 = 422 bytes
+                        // but not the full 61 slots.
+                        var byInfo = new byte[512];
+                        for (int i = 0; i < byInfo.Length; i++) 
+                            byInfo[i] = 0;
 
-                    var refNameLast = new byte[10];
-                    for (int i = 0; i < 10; i++)
-                    {
-                        refNameLast[i] = byRefLast[i];
+                        byInfo[0] = (byte)numberOfRefrigerants;
+                        
+                        for (int i = 0; i < numberOfRefrigerants - 1; i++)
+                        {
+                            tmp = (ushort)_refrigerantsIDs558[i];
+                            byInfo[2 + 10 * i] = (byte)((tmp) & 0xFF);
+                            byInfo[2 + 10 * i + 1] = (byte)((tmp >> 8) & 0xFF);
+                            for (int k = 0; k < 8; k++)
+                            {
+                                byInfo[2 + 10 * i + 2 + k] = value[14 + k + (i + 1) * 129];
+                            }
+                        }
+
+                        // Need to replace the '?' in last refrigerant
+                        for (int i = 0; i < 20; i++)
+                        {
+                            // This runs before byRefLast is copied, so the last slot stores '-' where
+                            // the image had '?'.
+                            if (value[4 + i] == '?') value[4 + i] = (byte)'-';
+                        }
+                        tmp = (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
+                        byInfo[2 + 10 * (numberOfRefrigerants - 1)] = (byte)((tmp) & 0xFF);
+                        byInfo[2 + 10 * (numberOfRefrigerants - 1) + 1] = (byte)((tmp >> 8) & 0xFF);
+                        for (int i = 0; i < 8; i++)
+                        {
+                            byInfo[2 + 10 * (numberOfRefrigerants - 1) + 2 + i] = value[4 + i];
+                        }
+
+                        // write info refrigerants
+                        if (!this.WriteEepID(EEPOffset.Standard, EEPID558.InfoRefrigerant, byInfo))
+                            ThrowError(DeviceError.CouldNotReadRefrigerantList);
+
+                        // write all refrigerants
+                        Log.Info("write all refrigerants");
+                        for (int i = 0; i < numberOfRefrigerants - 1; i++)
+                        {
+                            byte[] byRefNormal = new byte[127];
+                            for (int k = 0; k < 127; k++)
+                            {
+                                byRefNormal[k] = value[4 + k + (i + 1) * 129];
+                            }
+
+                            var refName = new byte[10];
+                            for (int k = 0; k < 10; k++)
+                            {
+                                refName[k] = byRefNormal[k];
+                            }
+
+                            Log.Info("Refrigerant " + Codepage.CP437ToString(refName));
+                            // wrtie refrigerants 
+                            if (!WriteEepID(EEPOffset.Standard, _refrigerantsIDs558[i], byRefNormal))
+                                ThrowError(DeviceError.CouldNotReadRefrigerantList);
+                        }
+
+                        // write last Refrigerant
+                        var byRefLast = new byte[127];
+                        for (int i = 0; i < 127; i++)
+                        {
+                            byRefLast[i] = value[4 + i];
+                        }
+
+                        var refNameLast = new byte[10];
+                        for (int i = 0; i < 10; i++)
+                        {
+                            refNameLast[i] = byRefLast[i];
+                        }
+                        Log.Info("Refrigerant (NoRefrigerant) " + Codepage.CP437ToString(refNameLast));
+                        if (!WriteEepID(EEPOffset.Standard, _refrigerantsIDs558[numberOfRefrigerants - 1], byRefLast))
+                            ThrowError(DeviceError.CouldNotReadRefrigerantList);
+                        
+                        // write id which should be active
+                        byte[] byCurrent = new byte[4];
+                        // Byte 0 is the index of the last slot and bytes 2 and 3 are its id, so the
+                        // entry stored from record 0 becomes active.
+                        byCurrent[0] = (byte)(numberOfRefrigerants - 1);
+                        byCurrent[1] = (byte)(0);
+                        var currentId = (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
+                        byCurrent[2] = (byte)((currentId) & 0xFF);
+                        byCurrent[3] = (byte)((currentId >> 8) & 0xFF);
+                        if (!WriteEepID(EEPOffset.Standard, EEPID558.SetRefrigerant, byCurrent))
+                            ThrowError(DeviceError.CouldNotReadRefrigerantList);
+                        
                     }
-                    Log.Info("Refrigerant (NoRefrigerant) " + Codepage.CP437ToString(refNameLast));
-                    if (!WriteEepID(EEPOffset.Standard, _refrigerantsIDs558[numberOfRefrigerants - 1], byRefLast))
-                        ThrowError(DeviceError.CouldNotReadRefrigerantList);
-                        
-                    // write id which should be active
-                    byte[] byCurrent = new byte[4];
-                    // Byte 0 is the index of the last slot and bytes 2 and 3 are its id, so the
-                    // entry stored from record 0 becomes active.
-                    byCurrent[0] = (byte)(numberOfRefrigerants - 1);
-                    byCurrent[1] = (byte)(0);
-                    var currentId = (ushort)_refrigerantsIDs558[numberOfRefrigerants - 1];
-                    byCurrent[2] = (byte)((currentId) & 0xFF);
-                    byCurrent[3] = (byte)((currentId >> 8) & 0xFF);
-                    if (!WriteEepID(EEPOffset.Standard, EEPID558.SetRefrigerant, byCurrent))
-                        ThrowError(DeviceError.CouldNotReadRefrigerantList);
-                        
-                    _obberaProtokoll.Transactor.InitialTimeout = oldTimeout;
+                    finally
+                    {
+                        _obberaProtokoll.Transactor.InitialTimeout = oldTimeout;
+                    }
                 }
 
                 this.SynchronizeRAM();

@@ -18,50 +18,52 @@ namespace Obbera.Instrument.Syvevan
         }
 
         /// <summary>
-        /// The stream is opened before validation. A failing CheckRefrigerants leaves a created,
-        /// possibly empty, file with its stream still open.
+        /// The stream is opened before validation. A failing CheckRefrigerants or write leaves a
+        /// created, possibly empty or partial, file; the stream is closed in every case.
         /// </summary>
         public bool Export(string fileName, int type, Refrigerant558 refrigerant, byte[] value)
         {
             
-            var fileStream = new FileStream(fileName, 
-                                FileMode.Create, FileAccess.Write);
-            
-            var numberOfRefrigerants = refrigerant.CheckRefrigerants(value);
-
-            // The block order is fixed and matches the memory layout: preamble, size, count id,
-            // current id, display order, records, placeholders, type, padding.
-            WriteFirstBytes(fileStream);
-
-            int absoluteFileSize = FileSizeWithoutChecksum;
-
-            if (type >= 560)
+            using (var fileStream = new FileStream(fileName, 
+                                FileMode.Create, FileAccess.Write))
             {
-                absoluteFileSize = FileSizeWithChecksum;
+            
+                var numberOfRefrigerants = refrigerant.CheckRefrigerants(value);
+
+                // The block order is fixed and matches the memory layout: preamble, size, count id,
+                // current id, display order, records, placeholders, type, padding.
+                WriteFirstBytes(fileStream);
+
+                int absoluteFileSize = FileSizeWithoutChecksum;
+
+                if (type >= 560)
+                {
+                    absoluteFileSize = FileSizeWithChecksum;
+                }
+
+                WriteFileSizeBytes(fileStream, (short) absoluteFileSize);
+
+                WriteNoRefrigerantIdWithIdManager(refrigerant, 
+                        fileStream, numberOfRefrigerants);
+
+                WriteCurrentRefrigerantID(refrigerant, 
+                        fileStream, numberOfRefrigerants);
+
+                WriteDisplayOrder(refrigerant, value, fileStream, 
+                    numberOfRefrigerants);
+
+                WriteRefrigerantDefinitons(refrigerant, value, fileStream, 
+                    numberOfRefrigerants);
+
+                FillListWithNoRefrigerants(refrigerant, value, fileStream, 
+                    numberOfRefrigerants);
+
+                WriteType(type, refrigerant, fileStream);
+
+                FillListWithFF(fileStream, (short) absoluteFileSize);
+
+                fileStream.Close();
             }
-
-            WriteFileSizeBytes(fileStream, (short) absoluteFileSize);
-
-            WriteNoRefrigerantIdWithIdManager(refrigerant, 
-                    fileStream, numberOfRefrigerants);
-
-            WriteCurrentRefrigerantID(refrigerant, 
-                    fileStream, numberOfRefrigerants);
-
-            WriteDisplayOrder(refrigerant, value, fileStream, 
-                numberOfRefrigerants);
-
-            WriteRefrigerantDefinitons(refrigerant, value, fileStream, 
-                numberOfRefrigerants);
-
-            FillListWithNoRefrigerants(refrigerant, value, fileStream, 
-                numberOfRefrigerants);
-
-            WriteType(type, refrigerant, fileStream);
-
-            FillListWithFF(fileStream, (short) absoluteFileSize);
-
-            fileStream.Close();
 
             return true;
         }

@@ -71,6 +71,7 @@ namespace Tests.Obbera
                 DateTimeAttributeType.MeasureEnd, StringAttributeType.MeasureBy, StringAttributeType.MeasurePlace, StringAttributeType.MeasureSoftware,
                 StringAttributeType.MeasureGeneral, StringAttributeType.Protocol, FloatAttributeType.ProbeOffset }, t => Assert.True(measurement[t].IsReadOnly));
             Assert.False(measurement[StringAttributeType.NodeTypePath].IsVisible);
+            Assert.All(nodes, n => Assert.Equal(n.Attributes.Count, n.Attributes.Select(a => new { a.GroupIndex, a.KeyCode }).Distinct().Count()));
         }
 
         [Fact]
@@ -213,6 +214,10 @@ namespace Tests.Obbera
             Assert.NotEqual(file, Value(archive, measurement, StringAttributeType.MeasurementFile));
             Assert.Equal(File.ReadAllText(file), File.ReadAllText(Value(archive, measurement, StringAttributeType.MeasurementFile)));
             Assert.Null(device.Copied);
+
+            File.Delete(Value(archive, measurement, StringAttributeType.MeasurementFile));
+            handler.CopyNodeToPc(measurement, archive.Description, 2, folder, device, device);
+            Assert.Same(measurement, device.Copied);
 
             var fromDevice = archive.Add(archive.Customer, NodeType.Measurement, "Im Geraet");
             handler.CopyNodeToPc(fromDevice, archive.Description, 2, folder, device, device);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -32,7 +33,7 @@ namespace Tests.Obbera
         }
 
         [Fact]
-        public void ListWrittenToTheInstrumentReadsBackWithRecordZeroInTheLastSlot()
+        public void ListWrittenToTheInstrumentReadsBackInItsOrder()
         {
             var refrigerant = new Refrigerant558();
             refrigerant.Connect();
@@ -44,10 +45,10 @@ namespace Tests.Obbera
 
             Assert.Equal(image.Length, read.Length);
             Assert.Equal(image.Take(4), read.Take(4));
-            Assert.Equal(Record(image, 1), Record(read, 0));
-            Assert.Equal(Record(image, 2), Record(read, 1));
-            Assert.Equal("R--", Encoding.ASCII.GetString(Record(read, 2), 0, 3));
-            Assert.Equal(Record(image, 0).Skip(3), Record(read, 2).Skip(3));
+            Assert.Equal("R--", Encoding.ASCII.GetString(Record(read, 0), 0, 3));
+            Assert.Equal(Record(image, 0).Skip(3), Record(read, 0).Skip(3));
+            Assert.Equal(Record(image, 1), Record(read, 1));
+            Assert.Equal(Record(image, 2), Record(read, 2));
         }
 
         [Fact]
@@ -74,6 +75,10 @@ namespace Tests.Obbera
                 var file = Path.Combine(folder, type + ".bin");
                 Assert.True(new RefrigerantsBinFile558().Export(file, type, refrigerant, Image("R134A", "R404A", "R22")));
                 Assert.Equal(type >= 560 ? 10292 : 9176, new FileInfo(file).Length);
+                // The active refrigerant (bytes 32, 33) is the last used slot, which the count (bytes 22, 23) names.
+                var bytes = File.ReadAllBytes(file);
+                Assert.Equal((ushort)EEPID558.Refrigerant3, BitConverter.ToUInt16(bytes, 22));
+                Assert.Equal((ushort)EEPID558.Refrigerant3, BitConverter.ToUInt16(bytes, 32));
             }
             Directory.Delete(folder, true);
         }

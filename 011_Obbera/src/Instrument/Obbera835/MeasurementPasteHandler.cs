@@ -59,9 +59,9 @@ namespace Obbera.Instrument.Obbera835
                 }
             }
 
-            // The extension test uses Contains, so ".xml" and ".XML" both pass. A missing source
-            // file makes File.Copy throw outside the try block.
-            if (!string.IsNullOrWhiteSpace(xmlPath) && Path.GetExtension(xmlPath).ToLower().Contains("xml"))
+            // The extension test uses Contains, so ".xml" and ".XML" both pass. A source file that
+            // no longer exists is not copied, so the caller reads the measurement from the device.
+            if (!string.IsNullOrWhiteSpace(xmlPath) && Path.GetExtension(xmlPath).ToLower().Contains("xml") && File.Exists(xmlPath))
             {
                 copied = true;
                 // we have to make this file unique

@@ -102,9 +102,9 @@ namespace Obbera.Modules.EasyKool
             SetStringParameter(child, StringAttributeType.DataCount, protocol.MeasureDataRows.Count.ToString());
             SetStringParameter(child, StringAttributeType.Instrument, protocol.Instrument);
             TimeSpan diff = protocol.EndTime - protocol.StartTime;
-            // The duration is formatted as a time of day, so it wraps after 24 hours: 25h 10m
-            // shows as "01:10:00". A negative span throws.
-            SetStringParameter(child, StringAttributeType.Duration, new DateTime(diff.Ticks).ToString("HH:mm:ss"));
+            // The duration is formatted as hours, minutes and seconds; the hours go on past a day,
+            // so 25h 10m shows as "25:10:00".
+            SetStringParameter(child, StringAttributeType.Duration, string.Format("{0:00}:{1:mm\\:ss}", (int)diff.TotalHours, diff));
 
             // GetTempFileName creates an empty .tmp file, and only the .XML copy is used. The copy
             // gives each import its own file, separate from the source.
