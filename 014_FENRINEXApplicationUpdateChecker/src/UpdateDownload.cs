@@ -47,20 +47,22 @@ namespace FENRINEX.ApplicationUpdateChecker
                 var webRequest = (HttpWebRequest)WebRequest.Create(_installerUrl);
                 webRequest.Credentials = _credentials;
 
-                var webResponse = webRequest.GetResponse();
-
-                _maxProgressValue = 0;
-
-                for (var i = 0; i < webResponse.Headers.Count; i++)
+                // Disposing the response closes it and its stream on every path.
+                using (var webResponse = webRequest.GetResponse())
                 {
-                    if (webResponse.Headers.GetKey(i).ToLower() == "content-length") //size as int
-                    {
-                        _maxProgressValue = Convert.ToInt32(webResponse.Headers.Get(i));
-                    }
-                }
+                    _maxProgressValue = 0;
 
-                DownloadFile(webResponse.GetResponseStream());
-                _notification.Wait();
+                    for (var i = 0; i < webResponse.Headers.Count; i++)
+                    {
+                        if (webResponse.Headers.GetKey(i).ToLower() == "content-length") //size as int
+                        {
+                            _maxProgressValue = Convert.ToInt32(webResponse.Headers.Get(i));
+                        }
+                    }
+
+                    DownloadFile(webResponse.GetResponseStream());
+                    _notification.Wait();
+                }
             }
             catch (Exception exception)
             {

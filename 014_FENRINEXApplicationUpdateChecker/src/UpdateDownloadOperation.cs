@@ -12,7 +12,7 @@ namespace FENRINEX.ApplicationUpdateChecker
         public const string EVENT_DOWNLOAD_ERROR = "UpdateDownloadOperationError";
 
         private readonly UpdateDownload _updateDownload;
-        private bool _downloadCancelled;
+        private volatile bool _downloadCancelled;
 
         public UpdateDownloadOperation(string installerUrl, string user, SecureString password)
             : base(EVENT_CONTEXT_NAME)
@@ -47,8 +47,10 @@ namespace FENRINEX.ApplicationUpdateChecker
 
         public void CancelDownload()
         {
-            _updateDownload.CancelDownload();
+            // Set before the download is told to stop, so the finished message never reports a
+            // cancelled download as completed.
             _downloadCancelled = true;
+            _updateDownload.CancelDownload();
         }
 
         private static void DownloadProgressUpdatedCallback(int maxValue, int currentValue)
