@@ -7,7 +7,7 @@ namespace AccesstoolLite.Private {
 		/// <summary>
 		/// Latest application version for update
 		/// </summary>
-		public const string LATEST_VERSION_INFO_URL = "http://www.vendor-site.example/uploads/accesstoollite-last-version.xml";
+		public const string LATEST_VERSION_INFO_URL = "https://www.vendor-site.example/uploads/accesstoollite-last-version.xml";
 
 		/// <summary>
 		/// Application website

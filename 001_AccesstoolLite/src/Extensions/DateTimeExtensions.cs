@@ -43,19 +43,19 @@ namespace AccesstoolLite.Extensions
             }
 
             int horas2;
-            if (!int.TryParse(horas.ToString("X"), out horas2) || horas2 < 0 || horas2 > 24)
+            if (!int.TryParse(horas.ToString("X"), out horas2) || horas2 < 0 || horas2 > 23)
             {
                 error = true; ;
             }
 
             int minutos2;
-            if (!int.TryParse(minutos.ToString("X"), out minutos2) || minutos2 < 0 || minutos2 > 60)
+            if (!int.TryParse(minutos.ToString("X"), out minutos2) || minutos2 < 0 || minutos2 > 59)
             {
                 error = true;
             }
 
             int segundos2;
-            if (!int.TryParse(segundos.ToString("X"), out segundos2) || segundos2 < 0 || segundos2 > 60)
+            if (!int.TryParse(segundos.ToString("X"), out segundos2) || segundos2 < 0 || segundos2 > 59)
             {
                 error = true;
             }

@@ -23,8 +23,8 @@ namespace AccesstoolLite.Modules.Generics
         /// </summary>
         public void Initialize()
         {
-            this._container.RegisterType<object, ProcessMessageViewModel>();
-            this._container.RegisterType<object, ProcessMessageView>();
+            this._container.RegisterType<object, ProcessMessageViewModel>("ProcessMessageViewModel");
+            this._container.RegisterType<object, ProcessMessageView>("ProcessMessageView");
         }
     }
 }

@@ -52,10 +52,12 @@ namespace AccesstoolLite.Communication.Operations.GetConnectedDevices
                 }
                 catch (Exception e)
                 {
+                    // The port opened before the send failed is closed again.
                     if (_devices.ContainsKey(p.Address))
                     {
                         _devices[p.Address].AnswerArrived = true;
                         _devices[p.Address].DeviceInPort = false;
+                        p.Close();
                     }
                     ServiceLocator.LogManager.GetDefaultLogger().Log(new LogEntry(LogAction.Error, string.Format("Error al abrir el puerto {0} en {1}", p.Address, EVENT_CONTEXT_NAME), e));
                 }

@@ -67,9 +67,9 @@ namespace AccesstoolLite.Communication.Operations.GetEventos
             if (!IsNumeric(RawData[5]) || !IsNumeric(RawData[6]) || !IsNumeric(RawData[7]) || !IsNumeric(RawData[8]) || !IsNumeric(RawData[9]) || !IsNumeric(RawData[10]))
                 return false;
 
-            // Upper bounds on BCD fields only; day and month combinations are not checked, so an
-            // impossible date can still pass.
-            if (RawData[5] > 0x99 || RawData[6] > 0x12 || RawData[7] > 0x31 || RawData[8] > 0x24 || RawData[9] > 0x59 || RawData[10] > 0x59)
+            // Bounds on each BCD field; day and month combinations are not checked, so an
+            // impossible date such as 31 April can still pass.
+            if (RawData[5] > 0x99 || RawData[6] == 0 || RawData[6] > 0x12 || RawData[7] == 0 || RawData[7] > 0x31 || RawData[8] > 0x23 || RawData[9] > 0x59 || RawData[10] > 0x59)
                 return false;
 
             return true;

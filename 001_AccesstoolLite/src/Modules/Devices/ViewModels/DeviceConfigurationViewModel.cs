@@ -24,6 +24,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         private readonly DeviceDataService _deviceDataService;
 
         private DeviceItem _deviceItem;
+        private DeviceStatus _statusBeforePasswordChange;
 
         private string _numeroSerie;
         private string _versionHardware;
@@ -569,7 +570,9 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         private void SetPassword()
         {
             // Status is switched first so the Status handler disables every command that needs
-            // Connected or ConfigurationPending while the request is in flight.
+            // Connected or ConfigurationPending while the request is in flight. A failed change
+            // gives the device back the status it had.
+            _statusBeforePasswordChange = _deviceItem.Status;
             _deviceItem.Status = DeviceStatus.OperationRunning;
 
             FechaMessageViewModel.IsVisible = false;
@@ -681,7 +684,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         {
             // On error the stored credential and the typed fields are left unchanged, so the user
             // can retry with the same input.
-            DeviceItem.Status = DeviceStatus.Connected;
+            DeviceItem.Status = _statusBeforePasswordChange;
             UnrouteSetPasswordOperationEvents();
             PasswordMessageViewModel.SetMessageData(true, ProcessType.ProcessError, e.Exception.Message);
         }
@@ -766,7 +769,9 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
             {
                 DeviceCommunicationDataEditorsEnabled = DeviceItem.Status == DeviceStatus.Connected;
                 SetPasswordCommand.RaiseCanExecuteChanged();
+                SetChangePasswordPanelCommand.RaiseCanExecuteChanged();
                 SetFechaCommand.RaiseCanExecuteChanged();
+                SetFechaActualCommand.RaiseCanExecuteChanged();
                 SaveDataCommand.RaiseCanExecuteChanged();
                 SetDeviceConfigurationCommand.RaiseCanExecuteChanged();
             }
@@ -809,6 +814,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
             // The commands are refreshed explicitly because CanExecute also depends on the device
             // Status, which the property setters above do not signal.
             SetPasswordCommand.RaiseCanExecuteChanged();
+            SetChangePasswordPanelCommand.RaiseCanExecuteChanged();
             SetFechaCommand.RaiseCanExecuteChanged();
             SetFechaActualCommand.RaiseCanExecuteChanged();
             SaveDataCommand.RaiseCanExecuteChanged();

@@ -312,11 +312,13 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         {
             _deviceItem.Status = DeviceStatus.Connected;
 
-            // Forgets the HashCodes of events read in this failed run and not yet saved, so a
-            // later read can accept them again instead of treating them as duplicates.
+            // Forgets the HashCodes of events read in this failed run and not yet saved, and takes
+            // them off the list, so a later read can accept and show them again without
+            // duplicates.
             foreach (Evento evento in _eventosToSave)
             {
                 _eventosHashTable.Remove(evento.HashCode);
+                Eventos.Remove(Eventos.FirstOrDefault(item => item.Evento == evento));
             }
             // Nothing from the failed run is saved, because SaveReceivedEventos only runs on
             // finish.
@@ -380,7 +382,8 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         private void SaveReceivedEventos()
         {
             // Change detection is off while the batch is added, so each Add does not rescan every
-            // tracked entity. It is switched back on after SaveChanges.
+            // tracked entity. It is switched back on before SaveChanges, which then detects the
+            // change to the device's sync time.
             ServiceLocator.DatabaseContext.Configuration.AutoDetectChangesEnabled = false;
 
             foreach (Evento evento in _eventosToSave)
@@ -396,8 +399,8 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
             DeviceItem.Device.UltimaSincronizacionEventos = DateTime.Now;
             RaisePropertyChanged("UltimaSincronizacionEventos");
 
-            ServiceLocator.DatabaseContext.SaveChanges();
             ServiceLocator.DatabaseContext.Configuration.AutoDetectChangesEnabled = true;
+            ServiceLocator.DatabaseContext.SaveChanges();
         }
 
         #endregion

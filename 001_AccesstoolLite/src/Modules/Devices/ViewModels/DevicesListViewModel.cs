@@ -161,6 +161,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
                 if (isDeviceInDatabase)
                 {
                     deviceItem.Status = DeviceStatus.Offline;
+                    deviceItem.IsUpdatingStatus = false;
                 }
                 else
                 {
