@@ -16,8 +16,7 @@ namespace AccesstoolLite
         {
             // The shell is resolved through Unity so ShellViewModel gets injected into the
             // ShellView constructor.
-            var toReturn = Container.Resolve(typeof(ShellView), "ShellView") as ShellView;
-            return toReturn;
+            return Container.Resolve(typeof(ShellView), "ShellView") as ShellView;
         }
 
         protected override void InitializeShell()

@@ -16,7 +16,7 @@ namespace AccesstoolLite.Communication
 
         public ReceiveFrame CreateFrame(List<byte> bytes, Port originPort)
         {
-            var funcion = (Funciones)(byte)(bytes[3] / 16);
+            var funcion = (Funciones)(bytes[3] / 16);
 
             switch (funcion)
             {

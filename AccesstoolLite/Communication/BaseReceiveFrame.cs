@@ -19,7 +19,7 @@ namespace AccesstoolLite.Communication
             ErrorCode = ErrorCode.None;
             // The function is the high nibble of byte 3 of the received buffer, so 0xC3 gives
             // 0x0C.
-            Funcion = (Funciones)((byte)(RawData[3] / 16));
+            Funcion = (Funciones)(RawData[3] / 16);
         }
     }
 }

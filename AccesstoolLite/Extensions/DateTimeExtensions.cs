@@ -45,7 +45,7 @@ namespace AccesstoolLite.Extensions
             int horas2;
             if (!int.TryParse(horas.ToString("X"), out horas2) || horas2 < 0 || horas2 > 23)
             {
-                error = true; ;
+                error = true;
             }
 
             int minutos2;

@@ -1,4 +1,5 @@
 using System;
+using SerialPort;
 
 namespace AccesstoolLite.Communication.Messages
 {
@@ -8,13 +9,13 @@ namespace AccesstoolLite.Communication.Messages
     /// </summary>
     public class CommunicationExceptionMessage : EventManager.ExceptionMessage
     {
-        public CommunicationExceptionMessage(string topic, Exception exception, global::SerialPort.Port port)
+        public CommunicationExceptionMessage(string topic, Exception exception, Port port)
             : base(topic, exception)
         {
             this.Port = port;   
         }
 
-        public global::SerialPort.Port Port { get; set; }
+        public Port Port { get; set; }
 
         // Not joinable, this message won't be aggregated
         public override bool IsJoinable()

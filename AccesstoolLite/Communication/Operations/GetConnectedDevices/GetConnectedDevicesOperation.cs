@@ -38,28 +38,28 @@ namespace AccesstoolLite.Communication.Operations.GetConnectedDevices
 
             foreach (var address in ports)
             {
-                var p = PortManager.Instance.GetPortByAddress<AccesstoolPort>(address) ?? new AccesstoolPort(address, address);
-                if (p.IsAnyOperationRunning)
+                var port = PortManager.Instance.GetPortByAddress<AccesstoolPort>(address) ?? new AccesstoolPort(address, address);
+                if (port.IsAnyOperationRunning)
                 {
                     continue;
                 }
 
                 try
                 {
-                    p.Open();
-                    _devices.Add(address, new DeviceSearchResult(p));
-                    p.Send(new GetDeviceInfoSendFrame(p.GetNextFrameId()), FrameReceivedCallback, FrameTimeoutCallback, FrameErrorCallBack, 1, 300, 1);
+                    port.Open();
+                    _devices.Add(address, new DeviceSearchResult(port));
+                    port.Send(new GetDeviceInfoSendFrame(port.GetNextFrameId()), FrameReceivedCallback, FrameTimeoutCallback, FrameErrorCallBack, 1, 300, 1);
                 }
                 catch (Exception e)
                 {
                     // The port opened before the send failed is closed again.
-                    if (_devices.ContainsKey(p.Address))
+                    if (_devices.ContainsKey(port.Address))
                     {
-                        _devices[p.Address].AnswerArrived = true;
-                        _devices[p.Address].DeviceInPort = false;
-                        p.Close();
+                        _devices[port.Address].AnswerArrived = true;
+                        _devices[port.Address].DeviceInPort = false;
+                        port.Close();
                     }
-                    ServiceLocator.LogManager.GetDefaultLogger().Log(new LogEntry(LogAction.Error, string.Format("Error al abrir el puerto {0} en {1}", p.Address, EVENT_CONTEXT_NAME), e));
+                    ServiceLocator.LogManager.GetDefaultLogger().Log(new LogEntry(LogAction.Error, string.Format("Error al abrir el puerto {0} en {1}", port.Address, EVENT_CONTEXT_NAME), e));
                 }
             }
 
@@ -86,7 +86,7 @@ namespace AccesstoolLite.Communication.Operations.GetConnectedDevices
 
             PortManager.Instance.AddPort(receivedFrame.OriginPort);
 
-            ComunicationEventManager.Instance.PostMessage(new FrameMessage<GetDeviceInfoReceiveFrame>(EVENT_DEVICE_DETECTED, (GetDeviceInfoReceiveFrame)receivedFrame));
+            ComunicationEventManager.Instance.PostMessage(new FrameMessage<GetDeviceInfoReceiveFrame>(EVENT_DEVICE_DETECTED, answer));
 
             if (IsSearchOperationFinished())
             {

@@ -65,7 +65,7 @@ namespace AccesstoolLite.Communication.Operations.GetEventos
             // otherwise the port would keep waiting for more frames.
             if (((GetEventosReceiveFrame) receivedFrame).OperationHasEnded)
             {
-                ((Frame) receivedFrame).OriginPort.CancelReception(sentFrame.Id);
+                receivedFrame.OriginPort.CancelReception(sentFrame.Id);
             }
         }
 

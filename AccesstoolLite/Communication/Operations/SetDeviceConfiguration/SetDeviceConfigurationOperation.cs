@@ -70,8 +70,8 @@ namespace AccesstoolLite.Communication.Operations.SetDeviceConfiguration
 
             Exception exception;
 
-            // Only a wrong password gets its own text. Every other nonzero code, including 0xFE
-            // for unknown values, gets the generic communication error.
+            // Only a wrong password gets its own text. Every other nonzero code, including
+            // ResultCodeNotRecognized for unknown values, gets the generic communication error.
             switch(errorCode)
             {
                 case Generic.ErrorCode.PasswordIncorrecto:
@@ -94,8 +94,7 @@ namespace AccesstoolLite.Communication.Operations.SetDeviceConfiguration
         /// </summary>
         private void FrameTimeoutCallback(SendFrame sentFrame)
         {
-            const string message = "El Dispositivo no contestó a tiempo al último comando.";
-            var exception = new TimeoutException(message);
+            var exception = new TimeoutException("El Dispositivo no contestó a tiempo al último comando.");
 
             ServiceLocator.LogManager.GetDefaultLogger().Log(new LogEntry(LogAction.Error, string.Format("Excepción Timeout en {0}", Name), exception));
 
@@ -109,8 +108,7 @@ namespace AccesstoolLite.Communication.Operations.SetDeviceConfiguration
         /// </summary>
         private void FrameErrorCallBack(SendFrame sentFrame, ReceiveFrame receivedFrame)
         {
-            const string message = "El formato de la trama recibida no es correcto.";
-            var exception = new Exception(message);
+            var exception = new Exception("El formato de la trama recibida no es correcto.");
 
             ServiceLocator.LogManager.GetDefaultLogger().Log(new LogEntry(LogAction.Error, string.Format("Excepción Error Frame en {0}", Name), exception));
 

@@ -14,13 +14,12 @@ namespace AccesstoolLite.Communication.Operations.SetDeviceConfiguration
         {
             base.FromBytes();
 
-            // A nonzero byte 5 sets ErrorCode, and values not defined in ErrorCode become 0xFE. A
-            // zero byte leaves ErrorCode as base.FromBytes set it.
+            // A nonzero byte 5 sets ErrorCode, and values not defined in ErrorCode become
+            // ResultCodeNotRecognized. A zero byte leaves ErrorCode as base.FromBytes set it.
             if (RawData[5] != 0)
             {
                 // Para que no de problemas con Enums inexistentes
-                var index = Enum.IsDefined(typeof (ErrorCode), RawData[5]) ? RawData[5] : (byte)0xFE;
-                this.ErrorCode = (ErrorCode)index;
+                ErrorCode = Enum.IsDefined(typeof (ErrorCode), RawData[5]) ? (ErrorCode)RawData[5] : ErrorCode.ResultCodeNotRecognized;
             }
         }
 

@@ -5,8 +5,8 @@ using AccesstoolLite.Communication.Generic;
 namespace AccesstoolLite.Communication.Operations.SetPassword
 {
     /// <summary>
-    /// A nonzero byte 5 sets ErrorCode, and values not defined in ErrorCode become 0xFE. A zero
-    /// byte leaves ErrorCode as base.FromBytes set it.
+    /// A nonzero byte 5 sets ErrorCode, and values not defined in ErrorCode become
+    /// ResultCodeNotRecognized. A zero byte leaves ErrorCode as base.FromBytes set it.
     /// </summary>
     public class SetPasswordReceiveFrame : BaseReceiveFrame
     {
@@ -21,8 +21,7 @@ namespace AccesstoolLite.Communication.Operations.SetPassword
             if (RawData[5] != 0)
             {
                 // Para que no de problemas con Enums inexistentes
-                var index = Enum.IsDefined(typeof(ErrorCode), RawData[5]) ? RawData[5] : (byte)0xFE;
-                this.ErrorCode = (ErrorCode)index;
+                ErrorCode = Enum.IsDefined(typeof(ErrorCode), RawData[5]) ? (ErrorCode)RawData[5] : ErrorCode.ResultCodeNotRecognized;
             }
         }
 
