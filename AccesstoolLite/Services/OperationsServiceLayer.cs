@@ -54,12 +54,12 @@ namespace AccesstoolLite.Services
         private bool _isDeviceDetectionRunning;
         private int _devicesUpdateSecondsRemain;
 
-		private AccesstoolLite.Services.Operations.TimerOperation _devicesUpdateTimerOperation;
-		private AccesstoolLite.Communication.Operations.GetConnectedDevices.GetConnectedDevicesOperation _getConnectedDevicesOperation;
-		private AccesstoolLite.Communication.Operations.GetEventos.GetEventosOperation _getEventosOperation;
-		private AccesstoolLite.Communication.Operations.SetPassword.SetPasswordOperation _setPasswordOperation;
-		private AccesstoolLite.Communication.Operations.SetFecha.SetFechaOperation _setFechaOperation;
-		private AccesstoolLite.Communication.Operations.SetDeviceConfiguration.SetDeviceConfigurationOperation _setDeviceConfigurationOperation;
+		private TimerOperation _devicesUpdateTimerOperation;
+		private GetConnectedDevicesOperation _getConnectedDevicesOperation;
+		private GetEventosOperation _getEventosOperation;
+		private SetPasswordOperation _setPasswordOperation;
+		private SetFechaOperation _setFechaOperation;
+		private SetDeviceConfigurationOperation _setDeviceConfigurationOperation;
 
 
 	    #endregion
@@ -141,7 +141,7 @@ namespace AccesstoolLite.Services
 
         #endregion
 
-        [EventListener("TimerOperation", new[] { "TimerOperationTick" })]
+        [EventListener(TimerOperation.EVENT_CONTEXT_NAME, new[] { TimerOperation.EVENT_TIMER_TICK })]
         private void AutomaticUpdateDevicesTimerCallback(object data)
         {
             // While automatic update is disabled the countdown pauses instead of advancing, so
@@ -163,7 +163,7 @@ namespace AccesstoolLite.Services
             }
         }
 
-        [EventListener("GetConnectedDevicesOperation", new[] { "GetConnectedDevicesDeviceDetected" })]
+        [EventListener(GetConnectedDevicesOperation.EVENT_CONTEXT_NAME, new[] { GetConnectedDevicesOperation.EVENT_DEVICE_DETECTED })]
         public void OnGetConnectedDevicesOperationDeviceDetected(object data)
         {
             // The payload type must match the topic; a different message type throws
@@ -180,7 +180,7 @@ namespace AccesstoolLite.Services
         /// The finished event is raised before detection is ended, so subscribers still see
         /// IsDeviceDetectionRunning as true while handling it.
         /// </summary>
-        [EventListener("GetConnectedDevicesOperation", new[] { "GetConnectedDevicesFinished" })]
+        [EventListener(GetConnectedDevicesOperation.EVENT_CONTEXT_NAME, new[] { GetConnectedDevicesOperation.EVENT_FINISHED })]
         public void OnGetConnectedDevicesOperationFinished(object data)
         {
             // Lanzar el evento
@@ -193,13 +193,13 @@ namespace AccesstoolLite.Services
             EndDetectDevicesOperation(_getConnectedDevicesOperation);
         }
 
-        [EventListener("GetEventosOperacion", new[] { "GetEventosOperacionFinished" })]
-        [EventListener("GetEventosOperacion", new[] { "GetEventosOperacionDataReceived" })]
+        [EventListener(GetEventosOperation.EVENT_CONTEXT_NAME, new[] { GetEventosOperation.EVENT_FINISHED })]
+        [EventListener(GetEventosOperation.EVENT_CONTEXT_NAME, new[] { GetEventosOperation.EVENT_DATA_RECEIVED })]
         public void OnGetEventosOperationDataReceived(object data)
         {
             var message = (FrameMessage<GetEventosReceiveFrame>)data;
 
-            if (message.Topic.Equals("GetEventosOperacionDataReceived"))
+            if (message.Topic.Equals(GetEventosOperation.EVENT_DATA_RECEIVED))
             {
                 if (GetEventosOperationDataReceived != null)
                 {
@@ -224,8 +224,8 @@ namespace AccesstoolLite.Services
         /// Error and timeout messages carry the port directly, since there may be no received frame
         /// to read it from.
         /// </summary>
-        [EventListener("GetEventosOperacion", new[] { "GetEventosOperacionTimeout" })]
-        [EventListener("GetEventosOperacion", new[] { "GetEventosOperacionError" })]
+        [EventListener(GetEventosOperation.EVENT_CONTEXT_NAME, new[] { GetEventosOperation.EVENT_TIMEOUT })]
+        [EventListener(GetEventosOperation.EVENT_CONTEXT_NAME, new[] { GetEventosOperation.EVENT_ERROR })]
         public void OnGetEventosOperationError(object data)
         {
             var message = (CommunicationExceptionMessage)data;
@@ -240,7 +240,7 @@ namespace AccesstoolLite.Services
             EndCommunicationOperation(_getEventosOperation, (AccesstoolPort)message.Port);
         }
 
-        [EventListener("SetPasswordOperacion", new[] { "SetPasswordOperacionOk" })]
+        [EventListener(SetPasswordOperation.EVENT_CONTEXT_NAME, new[] { SetPasswordOperation.EVENT_OK })]
         public void OnSetPasswordOperationOk(object data)
         {
             var message = (FrameMessage<SetPasswordReceiveFrame>)data;
@@ -255,8 +255,8 @@ namespace AccesstoolLite.Services
             EndCommunicationOperation(_setPasswordOperation, (AccesstoolPort)message.Frames[0].OriginPort);
         }
 
-        [EventListener("SetPasswordOperacion", new[] { "SetPasswordOperacionTimeout" })]
-        [EventListener("SetPasswordOperacion", new[] { "SetPasswordOperacionError" })]
+        [EventListener(SetPasswordOperation.EVENT_CONTEXT_NAME, new[] { SetPasswordOperation.EVENT_TIMEOUT })]
+        [EventListener(SetPasswordOperation.EVENT_CONTEXT_NAME, new[] { SetPasswordOperation.EVENT_ERROR })]
         public void OnSetPasswordOperationError(object data)
         {
             var message = (CommunicationExceptionMessage)data;
@@ -269,7 +269,7 @@ namespace AccesstoolLite.Services
             EndCommunicationOperation(_setPasswordOperation, (AccesstoolPort)message.Port);
         }
 
-        [EventListener("SetFechaOperacion", new[] { "SetFechaOperacionOk" })]
+        [EventListener(SetFechaOperation.EVENT_CONTEXT_NAME, new[] { SetFechaOperation.EVENT_OK })]
         public void OnSetFechaOperationOk(object data)
         {
             var message = (FrameMessage<SetFechaReceiveFrame>)data;
@@ -282,8 +282,8 @@ namespace AccesstoolLite.Services
             EndCommunicationOperation(_setFechaOperation, (AccesstoolPort)message.Frames[0].OriginPort);
         }
 
-        [EventListener("SetFechaOperacion", new[] { "SetFechaOperacionTimeout" })]
-        [EventListener("SetFechaOperacion", new[] { "SetFechaOperacionError" })]
+        [EventListener(SetFechaOperation.EVENT_CONTEXT_NAME, new[] { SetFechaOperation.EVENT_TIMEOUT })]
+        [EventListener(SetFechaOperation.EVENT_CONTEXT_NAME, new[] { SetFechaOperation.EVENT_ERROR })]
         public void OnSetFechaOperationError(object data)
         {
             var message = (CommunicationExceptionMessage)data;
@@ -296,7 +296,7 @@ namespace AccesstoolLite.Services
             EndCommunicationOperation(_setFechaOperation, (AccesstoolPort)message.Port);
         }
 
-        [EventListener("ConfigureDeviceOperation", new[] { "ConfigureDeviceOperationOk" })]
+        [EventListener(SetDeviceConfigurationOperation.EVENT_CONTEXT_NAME, new[] { SetDeviceConfigurationOperation.EVENT_OK })]
         public void OnSetDeviceConfigurationOperationOk(object data)
         {
             var message = (FrameMessage<SetDeviceConfigurationReceiveFrame>)data;
@@ -309,8 +309,8 @@ namespace AccesstoolLite.Services
             EndCommunicationOperation(_setDeviceConfigurationOperation, (AccesstoolPort)message.Frames[0].OriginPort);
         }
 
-        [EventListener("ConfigureDeviceOperation", new[] { "ConfigureDeviceOperationError" })]
-        [EventListener("ConfigureDeviceOperation", new[] { "ConfigureDeviceOperationTimeout" })]
+        [EventListener(SetDeviceConfigurationOperation.EVENT_CONTEXT_NAME, new[] { SetDeviceConfigurationOperation.EVENT_ERROR })]
+        [EventListener(SetDeviceConfigurationOperation.EVENT_CONTEXT_NAME, new[] { SetDeviceConfigurationOperation.EVENT_TIMEOUT })]
         public void OnSetDeviceConfigurationOperationError(object data)
         {
             var message = (CommunicationExceptionMessage)data;
@@ -330,7 +330,7 @@ namespace AccesstoolLite.Services
             // manual or timer-triggered.
             _devicesUpdateSecondsRemain = ServiceLocator.ConfigurationService.DevicesUpdateSeconds;
 
-			_getConnectedDevicesOperation = new AccesstoolLite.Communication.Operations.GetConnectedDevices.GetConnectedDevicesOperation();
+			_getConnectedDevicesOperation = new GetConnectedDevicesOperation();
             RunDetectDevicesOperation(_getConnectedDevicesOperation);
         }
 
@@ -346,33 +346,33 @@ namespace AccesstoolLite.Services
             EndOperation(_devicesUpdateTimerOperation);
         }
 
-        public void GetEventos(AccesstoolLite.Communication.AccesstoolPort port, string credenciales)
+        public void GetEventos(AccesstoolPort port, string credenciales)
         {
-            _getEventosOperation = new AccesstoolLite.Communication.Operations.GetEventos.GetEventosOperation(port, credenciales);
+            _getEventosOperation = new GetEventosOperation(port, credenciales);
             RunCommunicationOperation(_getEventosOperation, port);
         }
 
-        public void SetPassword(AccesstoolLite.Communication.AccesstoolPort port, string credenciales, string newPassword)
+        public void SetPassword(AccesstoolPort port, string credenciales, string newPassword)
         {
-            _setPasswordOperation = new AccesstoolLite.Communication.Operations.SetPassword.SetPasswordOperation(port, credenciales, newPassword);
+            _setPasswordOperation = new SetPasswordOperation(port, credenciales, newPassword);
             RunCommunicationOperation(_setPasswordOperation, port);
         }
 
         /// <summary>
         /// Same as the string overload, but credentials and new password are passed as raw bytes.
         /// </summary>
-        public void SetPassword(AccesstoolLite.Communication.AccesstoolPort port, byte[] credenciales, byte[] newPassword)
+        public void SetPassword(AccesstoolPort port, byte[] credenciales, byte[] newPassword)
         {
-            _setPasswordOperation = new AccesstoolLite.Communication.Operations.SetPassword.SetPasswordOperation(port, credenciales, newPassword);
+            _setPasswordOperation = new SetPasswordOperation(port, credenciales, newPassword);
             RunCommunicationOperation(_setPasswordOperation, port);
         }
 
-        public void SetFecha(AccesstoolLite.Communication.AccesstoolPort port, string credenciales, DateTime fecha)
+        public void SetFecha(AccesstoolPort port, string credenciales, DateTime fecha)
         {
-            _setFechaOperation = new AccesstoolLite.Communication.Operations.SetFecha.SetFechaOperation(port, credenciales, fecha);
+            _setFechaOperation = new SetFechaOperation(port, credenciales, fecha);
             RunCommunicationOperation(_setFechaOperation, port);
         }
-        public void SetDeviceConfiguration(AccesstoolLite.Communication.AccesstoolPort port, string credenciales, 
+        public void SetDeviceConfiguration(AccesstoolPort port, string credenciales, 
             bool isEmisorCanal1Enabled, bool isEmisorCanal2Enabled, bool isEmisorCanal3Enabled, bool isEmisorCanal4Enabled, bool isTagCanal1Enabled)
         {
             _setDeviceConfigurationOperation = new SetDeviceConfigurationOperation(port, 

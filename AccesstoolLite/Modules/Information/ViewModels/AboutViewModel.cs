@@ -121,7 +121,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
 
         #region Event Listeners
 
-        [EventListener("UpdateCheckOperation", "UpdateCheckOperationFinished")]
+        [EventListener(UpdateCheckOperation.EVENT_CONTEXT_NAME, UpdateCheckOperation.EVENT_CHECK_FINISHED)]
         void OnUpdateCheckOperationFinished(object data)
         {
             _updateCheckOperation.UnrouteEvents(this);
@@ -137,14 +137,14 @@ namespace AccesstoolLite.Modules.Information.ViewModels
                                 string.Empty, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 return;
 
-            var updateDownloadView = (UpdateDownloadView) _container.Resolve(typeof (UpdateDownloadView));
+            var updateDownloadView = _container.Resolve<UpdateDownloadView>();
             var updateDownloadViewModel = (UpdateDownloadViewModel)updateDownloadView.DataContext;
 
             updateDownloadViewModel.IsVisible = true;
             updateDownloadViewModel.DownloadUpdate(dataMessage.VersionInfo.InstallerUrl);
         }
 
-        [EventListener("UpdateCheckOperation", "UpdateCheckOperationError")]
+        [EventListener(UpdateCheckOperation.EVENT_CONTEXT_NAME, UpdateCheckOperation.EVENT_CHECK_ERROR)]
         void OnUpdateCheckOperationError(object data)
         {
             _updateCheckOperation.UnrouteEvents(this);

@@ -139,7 +139,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
 
         #region Event Manager
 
-        [EventListener("UpdateDownloadOperation", "UpdateDownloadOperationFinished")]
+        [EventListener(UpdateDownloadOperation.EVENT_CONTEXT_NAME, UpdateDownloadOperation.EVENT_DOWNLOAD_FINISHED)]
         private void OnUpdateDownloadOperationFinished(object data)
         {
             var message = (DownloadPathMessage)data;
@@ -166,7 +166,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
             }
         }
 
-        [EventListener("UpdateDownloadOperation", "UpdateDownloadOperationProgressUpdate")]
+        [EventListener(UpdateDownloadOperation.EVENT_CONTEXT_NAME, UpdateDownloadOperation.EVENT_DOWNLOAD_PROGRESS_UPDATE)]
         private void OnUpdateDownloadOperationProgressUpdate(object data)
         {
             var message = (DownloadProgressMessage)data;
@@ -175,7 +175,7 @@ namespace AccesstoolLite.Modules.Information.ViewModels
             _downloadMessageViewModel.ProgressCurrentValue = message.CurrentValue;
         }
 
-        [EventListener("UpdateDownloadOperation", "UpdateDownloadOperationError")]
+        [EventListener(UpdateDownloadOperation.EVENT_CONTEXT_NAME, UpdateDownloadOperation.EVENT_DOWNLOAD_ERROR)]
         private void OnUpdateDownloadOperationError(object data)
         {
             var message = (ExceptionMessage)data;
