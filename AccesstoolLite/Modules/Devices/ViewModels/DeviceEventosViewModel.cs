@@ -34,7 +34,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
         private readonly DeviceDataService _deviceDataService;
 
         /// <summary>
-        /// Guardaremos aqui todos los eventos que tenemos el dispositivo seleccionado, de tal forma que comparemos el origbn y destino de los eventos
+        /// Guardaremos aqui todos los eventos que tenemos el dispositivo seleccionado, de tal forma que comparemos el origen y destino de los eventos
         /// y así mismo los que seleccionemos para guardar, podamos sacarlos
         /// </summary>
         private readonly Hashtable _eventosHashTable;
@@ -348,7 +348,7 @@ namespace AccesstoolLite.Modules.Devices.ViewModels
 
         #endregion
 
-        #region Busi Logic Methods
+        #region Business Logic Methods
 
         private void LoadEventosFromDevice()
         {

@@ -7,7 +7,7 @@ namespace AccesstoolLite.Modules.Generics.Views {
     using AccesstoolLite.Modules.Generics.ViewModels;
 
     /// <summary>
-    /// Логика взаимодействия для ProcessMessageView.xaml
+    /// Interaction logic for ProcessMessageView.xaml
     /// </summary>
     public partial class ProcessMessageView : UserControl {
 
