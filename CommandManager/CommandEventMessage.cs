@@ -40,11 +40,11 @@ namespace CommandManager {
       return false;
     }
 
-    public override bool CanJoin(Message previousMessage) {
+    public override bool CanJoin(Message newMessage) {
       return false;
     }
 
-    public override void Join(Message previousMessage) {
+    public override void Join(Message newMessage) {
       return;
     }
 

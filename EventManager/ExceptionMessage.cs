@@ -17,12 +17,12 @@ namespace EventManager
             return false;
         }
 
-        public override bool CanJoin(Message message)
+        public override bool CanJoin(Message newMessage)
         {
             return false;
         }
 
-        public override void Join(Message message)
+        public override void Join(Message newMessage)
         {
         }
 

@@ -16,8 +16,8 @@ namespace EventManager
         }
 
         public abstract bool IsJoinable();
-        public abstract bool CanJoin(Message message);
-        public abstract void Join(Message message);
+        public abstract bool CanJoin(Message newMessage);
+        public abstract void Join(Message newMessage);
         public abstract object Clone();
     }
 }

@@ -18,14 +18,14 @@ namespace FENRINEX.ApplicationUpdateChecker
             return true;
         }
 
-        public override bool CanJoin(Message previousMessage)
+        public override bool CanJoin(Message newMessage)
         {
-            return Topic.Equals(previousMessage.Topic);
+            return Topic.Equals(newMessage.Topic);
         }
 
-        public override void Join(Message previousMessage)
+        public override void Join(Message newMessage)
         {
-            var downloadPathMessage = (DownloadPathMessage)previousMessage;
+            var downloadPathMessage = (DownloadPathMessage)newMessage;
             if (downloadPathMessage == null)
                 return;
 

@@ -18,19 +18,19 @@ namespace FENRINEX.ApplicationUpdateChecker
             return true;
         }
 
-        public override bool CanJoin(Message previousMessage)
+        public override bool CanJoin(Message newMessage)
         {
-            return Topic.Equals(previousMessage.Topic);
+            return Topic.Equals(newMessage.Topic);
         }
 
-        public override void Join(Message previousMessage)
+        public override void Join(Message newMessage)
         {
-            var downloadProcessMessage = (DownloadProgressMessage)previousMessage;
-            if (downloadProcessMessage == null)
+            var downloadProgressMessage = (DownloadProgressMessage)newMessage;
+            if (downloadProgressMessage == null)
                 return;
 
-            MaxValue = downloadProcessMessage.MaxValue;
-            CurrentValue = downloadProcessMessage.CurrentValue;
+            MaxValue = downloadProgressMessage.MaxValue;
+            CurrentValue = downloadProgressMessage.CurrentValue;
         }
 
         public override object Clone()

@@ -17,14 +17,14 @@ namespace FENRINEX.ApplicationUpdateChecker
             return true;
         }
 
-        public override bool CanJoin(Message previousMessage)
+        public override bool CanJoin(Message newMessage)
         {
-            return Topic.Equals(previousMessage.Topic);
+            return Topic.Equals(newMessage.Topic);
         }
 
-        public override void Join(Message previousMessage)
+        public override void Join(Message newMessage)
         {
-            var versionInfoMessage = (VersionInfoMessage)previousMessage;
+            var versionInfoMessage = (VersionInfoMessage)newMessage;
             if (versionInfoMessage == null)
                 return;
 

@@ -17,12 +17,12 @@ namespace AccesstoolLite.Communication.Messages
             return false;
         }
 
-        public override bool CanJoin(EventManager.Message previousMessage)
+        public override bool CanJoin(EventManager.Message newMessage)
         {
             return false;
         }
 
-        public override void Join(EventManager.Message previousMessage)
+        public override void Join(EventManager.Message newMessage)
         {
         }
 
