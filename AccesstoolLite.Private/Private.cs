@@ -78,10 +78,10 @@ namespace AccesstoolLite.Private {
 		/// <summary>
 		/// When current updateDownloadOperation ended we will unsubscribe events
 		/// </summary>
-		/// <param name="sender"></param>
-		[EventManager.EventListener("UpdateDownloadOperation", "UpdateDownloadOperationError")]
-		[EventManager.EventListener("UpdateDownloadOperation", "UpdateDownloadOperationFinished")]
-		private void CurrentUpdateDownloadOperationEnded(object sender) {
+		/// <param name="data"></param>
+		[EventManager.EventListener(UpdateDownloadOperation.EVENT_CONTEXT_NAME, UpdateDownloadOperation.EVENT_DOWNLOAD_ERROR)]
+		[EventManager.EventListener(UpdateDownloadOperation.EVENT_CONTEXT_NAME, UpdateDownloadOperation.EVENT_DOWNLOAD_FINISHED)]
+		private void CurrentUpdateDownloadOperationEnded(object data) {
 			this.currentUpdateDownloadOperation.UnrouteEvents(this);
 			this.currentUpdateDownloadOperation.UnrouteEvents(this.subscribedClient);
 		}
@@ -96,13 +96,13 @@ namespace AccesstoolLite.Private {
 			this.subscribedClient = subscribedClient;
 
 			SecureString secureDownloadToken = new SecureString();
-			foreach (char c in AccesstoolLite.Private.Constants.DOWNLOAD_TOKEN.ToCharArray()) {
+			foreach (char c in Constants.DOWNLOAD_TOKEN) {
 				secureDownloadToken.AppendChar(c);
 			}
 
 			this.currentUpdateDownloadOperation = new UpdateDownloadOperation(
 				installerUrl,
-				AccesstoolLite.Private.Constants.INSTALLER_FILENAME,
+				Constants.INSTALLER_FILENAME,
 				secureDownloadToken
 			);
 
