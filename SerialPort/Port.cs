@@ -12,7 +12,7 @@ namespace SerialPort {
         /// Builds the received frame from a copy of the buffer once a complete, valid frame has
         /// been seen.
         /// </summary>
-        private readonly IFrameFactory _frameTramaFactory;
+        private readonly IFrameFactory _frameFactory;
         /// <summary>
         /// Pending replies keyed by the sent frame id; the read thread and callers share it, so
         /// every access holds its lock.
@@ -34,7 +34,7 @@ namespace SerialPort {
         protected Port( string address, string name, IFrameFactory frameFactory ) {
             Address = address;
             Name = name;
-            _frameTramaFactory = frameFactory;
+            _frameFactory = frameFactory;
             _callbacks = new Dictionary<long, Callback>();
             _bufferRecepcion = new List<byte>();
         }
@@ -48,16 +48,11 @@ namespace SerialPort {
         /// false and no thread is created. A port already open keeps its one read thread.
         /// </summary>
         public void Open() {
-            try {
-                OpenPort();
-                if( !_hayPuertoAbierto ) {
-                    _hayPuertoAbierto = true;
-                    _threadLecturaBytes = new Thread( Read ) { Priority = ThreadPriority.Normal, IsBackground = true };
-                    _threadLecturaBytes.Start();
-                }
-            }
-            catch( Exception ) {
-                throw;
+            OpenPort();
+            if( !_hayPuertoAbierto ) {
+                _hayPuertoAbierto = true;
+                _threadLecturaBytes = new Thread( Read ) { Priority = ThreadPriority.Normal, IsBackground = true };
+                _threadLecturaBytes.Start();
             }
         }
         /// <summary>
@@ -65,15 +60,10 @@ namespace SerialPort {
         /// may take up to about 10 ms.
         /// </summary>
         public void Close() {
-            try {
-                ClosePort();
-                _hayPuertoAbierto = false;
-                if( _threadLecturaBytes != null ) {
-                    _threadLecturaBytes.Join();
-                }
-            }
-            catch( Exception ) {
-                throw;
+            ClosePort();
+            _hayPuertoAbierto = false;
+            if( _threadLecturaBytes != null ) {
+                _threadLecturaBytes.Join();
             }
         }
         #endregion
@@ -181,7 +171,7 @@ namespace SerialPort {
                                             try {
                                                 // A copy is passed because the buffer is cleared and
                                                 // reused right after.
-                                                var frame = _frameTramaFactory.CreateFrame( new List<byte>( _bufferRecepcion ), this );
+                                                var frame = _frameFactory.CreateFrame( new List<byte>( _bufferRecepcion ), this );
                                                 var id = frame.Id;
 
                                                 // Replies whose id has no callback are discarded
@@ -193,7 +183,7 @@ namespace SerialPort {
                                                             // with expectedFrames 3 the callback leaves on the
                                                             // third valid reply. With -1 the count never
                                                             // matches, and only the timeout removes it.
-                                                            _callbacks[id].ReceivedFrames = _callbacks[id].ReceivedFrames + 1;
+                                                            _callbacks[id].ReceivedFrames++;
                                                             _callbacks[id].NotifyReceivedData( frame );
                                                             // Each valid reply restarts the timeout window.
                                                             _callbacks[id].LastTime = DateTime.Now.Ticks;
@@ -266,7 +256,7 @@ namespace SerialPort {
         }
         #endregion
 
-        #region Functions to reeplace
+        #region Functions to replace
         /// <summary>
         /// Called with the buffer before any start is confirmed; returning false clears the buffer.
         /// </summary>

@@ -28,7 +28,7 @@ namespace SerialPort {
             receiveFrame.OriginPort = originPort;
             receiveFrame.IsValid = receiveFrame.Validate();
             receiveFrame.FromBytes();
-            return ( T )( object )receiveFrame;
+            return ( T )receiveFrame;
         }
 
         protected abstract void FromBytes();

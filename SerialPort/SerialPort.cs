@@ -23,7 +23,7 @@ namespace SerialPort {
         /// <param name="dataBits"></param>
         /// <param name="stopBits"></param>
         /// <exception cref="Exception"></exception>
-        protected SerialPort( string name, IFrameFactory serialFrameFactory, int baudRate = 9600, System.IO.Ports.Parity parity = System.IO.Ports.Parity.None, int dataBits = 8, System.IO.Ports.StopBits stopBits = System.IO.Ports.StopBits.One ) :
+        protected SerialPort( string name, IFrameFactory serialFrameFactory, int baudRate = 9600, Parity parity = Parity.None, int dataBits = 8, StopBits stopBits = StopBits.One ) :
             base( string.Empty, name, serialFrameFactory ) {
             // Called from the base constructor, so a subclass override runs before its own fields
             // are set.
@@ -45,7 +45,7 @@ namespace SerialPort {
         /// <param name="dataBits"></param>
         /// <param name="stopBits"></param>
         /// <exception cref="Exception"></exception>
-        protected SerialPort( string name, IFrameFactory serialFrameFactory, string comPort, int baudRate = 9600, System.IO.Ports.Parity parity = System.IO.Ports.Parity.None, int dataBits = 8, System.IO.Ports.StopBits stopBits = System.IO.Ports.StopBits.One ) :
+        protected SerialPort( string name, IFrameFactory serialFrameFactory, string comPort, int baudRate = 9600, Parity parity = Parity.None, int dataBits = 8, StopBits stopBits = StopBits.One ) :
             base( comPort, name, serialFrameFactory ) {
             _port = new System.IO.Ports.SerialPort( comPort, baudRate, parity, dataBits, stopBits );
         }
