@@ -27,21 +27,21 @@ namespace MigrationManagement
             List<Migration> migrationPath = new List<Migration>();
 
             //look up all migration types
-            var parsers = (from s in AppDomain.CurrentDomain.GetAssemblies().ToList()
-                    from p in LoadableTypes(s)
-                    where p.IsSubclassOf(typeof(Migration))
-                    select p);
+            var migrationTypes = (from assembly in AppDomain.CurrentDomain.GetAssemblies().ToList()
+                    from type in LoadableTypes(assembly)
+                    where type.IsSubclassOf(typeof(Migration))
+                    select type);
 
             //create instances of these types and fill the path with the valid ones
-            foreach (Type parser in parsers)
+            foreach (Type migrationType in migrationTypes)
             {
                 // Every Migration subclass found needs a public parameterless constructor, or
                 // GetConstructor returns null and this throws.
-                Migration parserInstance = (Migration)parser.GetConstructor(System.Type.EmptyTypes).Invoke(null);
+                Migration migration = (Migration)migrationType.GetConstructor(Type.EmptyTypes).Invoke(null);
                 // The filter keeps steps starting at or after originVersion, not only those
                 // matching it, so gaps in the chain go undetected.
-                if (parserInstance.IsValid(connection) &&
-                    parserInstance.OriginVersion >= originVersion) migrationPath.Add(parserInstance);
+                if (migration.IsValid(connection) &&
+                    migration.OriginVersion >= originVersion) migrationPath.Add(migration);
             }
             //sort migration path by origin version
             migrationPath.Sort();
