@@ -114,12 +114,12 @@ namespace Obbera.Base.StructureDescription.EasyKool
             // in the root at this point, which includes all five archive kinds and the root entry
             // if it registered itself. A node kind created after this loop would keep its default
             // flags.
-            foreach (Node x_node in RootDescription.Nodes)
+            foreach (Node node in RootDescription.Nodes)
             {
-              x_node.IsCutAllowed = false;
-              x_node.IsCopyAllowed = false;
-              x_node.IsPasteAllowed = false;
-              x_node.IsSingleNodeRemoveAllowed = false;
+              node.IsCutAllowed = false;
+              node.IsCopyAllowed = false;
+              node.IsPasteAllowed = false;
+              node.IsSingleNodeRemoveAllowed = false;
             }
 
             //Abhängigkeiten erzeugen
@@ -145,7 +145,7 @@ namespace Obbera.Base.StructureDescription.EasyKool
             MeasureSiteParameterDescription();
             InstallationParameterDescription();
             ComponentParameterDescription();
-            MeasuremenParameterDescription();
+            MeasurementParameterDescription();
 
             return RootDescription;
         }
@@ -153,7 +153,7 @@ namespace Obbera.Base.StructureDescription.EasyKool
         /// <summary>
         /// Erzeugt die Parameter für den Messung.
         /// </summary>
-        private void MeasuremenParameterDescription()
+        private void MeasurementParameterDescription()
         {
             // All measurement fields share one MeasureValue group; the index returned identifies
             // that group for the attribute calls.
@@ -167,7 +167,7 @@ namespace Obbera.Base.StructureDescription.EasyKool
             DateTimeAttribute AttributeMeasureEnd = MeasurementNodeDescription.AddDateTimeAttribute(index, 40 /*keyCode*/, DateTimeAttributeType.MeasureEnd, DateTime.Now);
             StringAttribute AttributeMeasureBy = MeasurementNodeDescription.AddStringAttribute(index, 50 /*keyCode*/, StringAttributeType.MeasureBy, 40, "", false);
             StringAttribute AttributeMeasurePlace = MeasurementNodeDescription.AddStringAttribute(index, 60 /*keyCode*/, StringAttributeType.MeasurePlace, 40, "", false);
-            StringAttribute AttributeMeadureSoftware = MeasurementNodeDescription.AddStringAttribute(index, 70 /*keyCode*/, StringAttributeType.MeasureSoftware, 40, "", false);
+            StringAttribute AttributeMeasureSoftware = MeasurementNodeDescription.AddStringAttribute(index, 70 /*keyCode*/, StringAttributeType.MeasureSoftware, 40, "", false);
             StringAttribute AttributeMeasureGeneral = MeasurementNodeDescription.AddStringAttribute(index, 80 /*keyCode*/, StringAttributeType.MeasureGeneral, 40, "", false);
             StringAttribute AttributeMeasureComment = MeasurementNodeDescription.AddStringAttribute(index, 90 /*keyCode*/, StringAttributeType.MeasureComment, 255, "", false);
             // NodeTypePath defaults to "00000" and is the only attribute here passed true as the
@@ -197,12 +197,12 @@ namespace Obbera.Base.StructureDescription.EasyKool
             AttributeMeasureEnd.IsReadOnly = true;
             AttributeMeasureBy.IsReadOnly = true;
             AttributeMeasurePlace.IsReadOnly = true;
-            AttributeMeadureSoftware.IsReadOnly = true;
+            AttributeMeasureSoftware.IsReadOnly = true;
             AttributeMeasureGeneral.IsReadOnly = true;
         }
 
         /// <summary>
-        /// Erzeugt die Paramter einer Installation
+        /// Erzeugt die Parameter einer Installation
         /// </summary>
         private void InstallationParameterDescription()
         {
@@ -214,12 +214,12 @@ namespace Obbera.Base.StructureDescription.EasyKool
             InstallationNodeDescription.AddStringAttribute(index, 10 /*keyCode*/, Enum.StringAttributeType.InstallationTypeKey, 10, "", false);
             // Every node kind carries a hidden NodeTypePath attribute defaulting to "00000", here
             // under key 30.
-            StringAttribute Attribute30 = InstallationNodeDescription.AddStringAttribute(index, 30 /*keyCode*/, Enum.StringAttributeType.NodeTypePath, 40, "00000", true);
-            Attribute30.IsVisible = false;
+            StringAttribute AttributeNodeTypePath = InstallationNodeDescription.AddStringAttribute(index, 30 /*keyCode*/, Enum.StringAttributeType.NodeTypePath, 40, "00000", true);
+            AttributeNodeTypePath.IsVisible = false;
         }
 
         /// <summary>
-        /// Erzeugt die Paramter einer Komponente
+        /// Erzeugt die Parameter einer Komponente
         /// </summary>
         private void ComponentParameterDescription()
         {
@@ -228,8 +228,8 @@ namespace Obbera.Base.StructureDescription.EasyKool
             int index = ComponentNodeDescription.CreateParameterGroupDescription(Enum.AttributeGroupType.Technique);
 
             ComponentNodeDescription.AddStringAttribute(index, 10 /*keyCode*/, Enum.StringAttributeType.UserDefined1, 255, "", false);
-            StringAttribute Attribute20 = ComponentNodeDescription.AddStringAttribute(index, 20 /*keyCode*/, Enum.StringAttributeType.NodeTypePath, 40, "00000", true);
-            Attribute20.IsVisible = false;
+            StringAttribute AttributeNodeTypePath = ComponentNodeDescription.AddStringAttribute(index, 20 /*keyCode*/, Enum.StringAttributeType.NodeTypePath, 40, "00000", true);
+            AttributeNodeTypePath.IsVisible = false;
         }
 
         /// <summary>
@@ -266,8 +266,8 @@ namespace Obbera.Base.StructureDescription.EasyKool
             // Operator group; keys 30 and 40 continue the sequence 10 and 20 there.
             MeasureSiteNodeDescription.AddStringAttribute(indexGeneral, 30 /*keyCode*/, Enum.StringAttributeType.UserDefined1, 255, "", false);
 
-            StringAttribute Attribute40 = MeasureSiteNodeDescription.AddStringAttribute(indexGeneral, 40, Enum.StringAttributeType.NodeTypePath, 40, "00000", true);
-            Attribute40.IsVisible = false;
+            StringAttribute AttributeNodeTypePath = MeasureSiteNodeDescription.AddStringAttribute(indexGeneral, 40, Enum.StringAttributeType.NodeTypePath, 40, "00000", true);
+            AttributeNodeTypePath.IsVisible = false;
 
             int indexSite = MeasureSiteNodeDescription.CreateParameterGroupDescription(AttributeGroupType.Local);
 
@@ -321,8 +321,8 @@ namespace Obbera.Base.StructureDescription.EasyKool
             // 60.
             CustomerNodeDescription.AddStringAttribute(indexGeneral, 50, Enum.StringAttributeType.CustomerUserDefined1, 255, "", false);
 
-            StringAttribute Attribute60 = CustomerNodeDescription.AddStringAttribute(indexGeneral, 60, StringAttributeType.NodeTypePath, 40, "00000", true);
-            Attribute60.IsVisible = false;
+            StringAttribute AttributeNodeTypePath = CustomerNodeDescription.AddStringAttribute(indexGeneral, 60, StringAttributeType.NodeTypePath, 40, "00000", true);
+            AttributeNodeTypePath.IsVisible = false;
         }
         #endregion
     }
