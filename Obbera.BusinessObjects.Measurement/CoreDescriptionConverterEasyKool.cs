@@ -2,6 +2,7 @@ using System.Reflection;
 using Autofac;
 using Common.Logging;
 using Obbera.Base.StructureDescription;
+using Obbera.Base.StructureDescription.EasyKool;
 
 namespace Obbera.BusinessObjects.Measurement
 {
@@ -19,10 +20,10 @@ namespace Obbera.BusinessObjects.Measurement
             Log.Info(m => m("CoreDescriptionConverterEasyKool::Load"));
 
             // Register services.
-            builder.Register<IDescriptionConverter>(c => new Obbera.Base.StructureDescription.EasyKool.DescriptionConverterEasyKool());
+            builder.Register<IDescriptionConverter>(c => new DescriptionConverterEasyKool());
             // Each registration is a lambda, so Autofac calls it on every resolve and, with no
             // lifetime given, hands out a fresh instance each time.
-            builder.Register<IStructureDescription>(c => new Obbera.Base.StructureDescription.EasyKool.StructureDescriptionEasyKool());
+            builder.Register<IStructureDescription>(c => new StructureDescriptionEasyKool());
         }
     }
 }
