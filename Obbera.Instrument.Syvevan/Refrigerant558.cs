@@ -334,7 +334,7 @@ namespace Obbera.Instrument.Syvevan
                     byData[i] = 0;
             }
 
-            return Obbera570.IdManager.WriteIdManagerCRCHeader(
+            return IdManager.WriteIdManagerCRCHeader(
                     (ushort)_refrigerantsIDs558[idIndex], byData);
         }
 
@@ -363,7 +363,7 @@ namespace Obbera.Instrument.Syvevan
                 else byNew[i] = value[4 + i];
             }
 
-            return Obbera570.IdManager.WriteIdManagerCRCHeader(
+            return IdManager.WriteIdManagerCRCHeader(
                 (ushort)_refrigerantsIDs558[numberOfRefrigerants],
                                                                     byNew);
         }
@@ -386,7 +386,7 @@ namespace Obbera.Instrument.Syvevan
                     byNew[i] = 0;
             }
 
-            return Obbera570.IdManager.WriteIdManagerCRCHeader(
+            return IdManager.WriteIdManagerCRCHeader(
                 (ushort)EEPID558.InfoRefrigerant, byNew);
         }
 
@@ -395,7 +395,7 @@ namespace Obbera.Instrument.Syvevan
         {
             var byData = new byte[2];
             WriteNumberOfValuesToByteArray558(numberOfRefrigerants, byData);
-            return Obbera570.IdManager.WriteIdManagerCRCHeader(
+            return IdManager.WriteIdManagerCRCHeader(
                (ushort)EEPID558.NoOfRefrigerants, byData);
         }
 
@@ -408,7 +408,7 @@ namespace Obbera.Instrument.Syvevan
 
             var currentRef = GetCurrentRefrigerant(numberOfRefrigerants);
 
-            return Obbera570.IdManager.WriteIdManagerCRCHeader(
+            return IdManager.WriteIdManagerCRCHeader(
                 (ushort)EEPID558.SetRefrigerant, new byte[]
                 {
                     0x00,
@@ -697,7 +697,7 @@ namespace Obbera.Instrument.Syvevan
                             }
 
                             Log.Info("Refrigerant " + Codepage.CP437ToString(refName));
-                            // wrtie refrigerants 
+                            // write refrigerants
                             if (!WriteEepID(EEPOffset.Standard, _refrigerantsIDs558[i], byRefNormal))
                                 ThrowError(DeviceError.CouldNotReadRefrigerantList);
                         }

@@ -52,7 +52,7 @@ namespace Obbera.Instrument.Syvevan
                 WriteDisplayOrder(refrigerant, value, fileStream, 
                     numberOfRefrigerants);
 
-                WriteRefrigerantDefinitons(refrigerant, value, fileStream, 
+                WriteRefrigerantDefinitions(refrigerant, value, fileStream, 
                     numberOfRefrigerants);
 
                 FillListWithNoRefrigerants(refrigerant, value, fileStream, 
@@ -61,8 +61,6 @@ namespace Obbera.Instrument.Syvevan
                 WriteType(type, refrigerant, fileStream);
 
                 FillListWithFF(fileStream, (short) absoluteFileSize);
-
-                fileStream.Close();
             }
 
             return true;
@@ -86,7 +84,7 @@ namespace Obbera.Instrument.Syvevan
             }
         }
 
-        private static void WriteRefrigerantDefinitons(Refrigerant558 refrigerant, byte[] value, FileStream fileStream,
+        private static void WriteRefrigerantDefinitions(Refrigerant558 refrigerant, byte[] value, FileStream fileStream,
             int numberOfRefrigerants)
         {
             for (int i = 0; i < numberOfRefrigerants - 1; i++)
@@ -113,7 +111,7 @@ namespace Obbera.Instrument.Syvevan
             var byLastData = new byte[absoluteFileSize - (short) fileStream.Length];
             for (int i = 0; i < absoluteFileSize - (short) fileStream.Length; i++)
             {
-                byLastData[i] = 0xFF; // 0xFF
+                byLastData[i] = 0xFF;
             }
             // Bytes 0, 1, 4 and 5 of the padding are cleared.
             byLastData[0] = 0x00;
@@ -160,7 +158,7 @@ namespace Obbera.Instrument.Syvevan
         /// </summary>
         private static void WriteFileSizeBytes(FileStream fileStream, short fileSize)
         {
-            var fileSizeArr = Obbera570.IdManager.WriteIdManagerCRCHeader(1,
+            var fileSizeArr = IdManager.WriteIdManagerCRCHeader(1,
                                         new byte[] { FileSizeWithoutChecksumArray[0],
                                                 FileSizeWithoutChecksumArray[1],
                                                 FileSizeWithoutChecksumArray[2],
