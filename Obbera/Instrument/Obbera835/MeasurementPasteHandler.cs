@@ -65,8 +65,8 @@ namespace Obbera.Instrument.Obbera835
             {
                 copied = true;
                 // we have to make this file unique
-                var oPath = Path.GetTempFileName();
-                var destFile = Path.ChangeExtension(oPath, "XML");
+                var tempFile = Path.GetTempFileName();
+                var destFile = Path.ChangeExtension(tempFile, "XML");
                 File.Copy(xmlPath, destFile, true);
 
                 // The node now refers to the copy, so the pasted node and its source never share

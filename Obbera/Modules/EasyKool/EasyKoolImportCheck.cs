@@ -32,7 +32,7 @@ namespace Obbera.Modules.EasyKool
         private IArchiveExplorer _explorer;
         private ILog _log;
 
-        public EasyKoolImportCheck(System.Resources.ResourceManager rm, IArchiveExplorer explorer)
+        public EasyKoolImportCheck(ResourceManager rm, IArchiveExplorer explorer)
         {
             _rm = rm;
             _explorer = explorer;
@@ -118,10 +118,10 @@ namespace Obbera.Modules.EasyKool
 
 
         /// <summary>
-        /// Recoursively search for a parameter, going down the parent tree.
+        /// Searches for a parameter on the node and then on each of its parents in turn.
         /// </summary>
         /// <param name="selectedNode">Where to start searching</param>
-        /// <returns>Found parameter or null if to parent any more possible</returns>
+        /// <returns>Found parameter, or null once no parent is left</returns>
         private IStringParameter GetNextRefrigerant(ref IArchiveNode selectedNode)
         {
             IStringParameter foundParameter = null;
@@ -139,8 +139,7 @@ namespace Obbera.Modules.EasyKool
                 {
                     if (selectedNode.ContainsParameter(stringParameterDescription))
                     {
-                        IStringParameter nextParameter = selectedNode.GetParameter(stringParameterDescription);
-                        foundParameter = nextParameter;
+                        foundParameter = selectedNode.GetParameter(stringParameterDescription);
                         found = true;
                         break;
                     }

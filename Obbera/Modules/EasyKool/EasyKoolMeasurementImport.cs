@@ -14,7 +14,7 @@ using System.IO;
 namespace Obbera.Modules.EasyKool
 {
     /// <summary>
-    /// Implementation of IMeasurementImport for directly importing measurements if in a simliar format
+    /// Implementation of IMeasurementImport for directly importing measurements if in a similar format
     /// </summary>
     public class EasyKoolMeasurementImport : IMeasurementImport
     {
@@ -93,8 +93,7 @@ namespace Obbera.Modules.EasyKool
             EasyKoolImportCheck checker = new EasyKoolImportCheck(_rm, _explorer);
             checker.IsSameRefrigerant(node, protocol.OptionalInformations.Refrigerant);
 
-            NodeType nt = NodeType.Measurement;
-            IArchiveNode child = node.CreateChild(_explorer.PcExplorer.ExplorerDescription.ObberaArchiveNodeDescriptions[nt].FrameworkNodeDescription);
+            IArchiveNode child = node.CreateChild(_explorer.PcExplorer.ExplorerDescription.ObberaArchiveNodeDescriptions[NodeType.Measurement].FrameworkNodeDescription);
 
             // The node is named after the file name without its extension, so importing the same
             // file twice gives two nodes with the same name.
@@ -108,8 +107,8 @@ namespace Obbera.Modules.EasyKool
 
             // GetTempFileName creates an empty .tmp file, and only the .XML copy is used. The copy
             // gives each import its own file, separate from the source.
-            var oPath = Path.GetTempFileName();
-            var destFile = Path.ChangeExtension(oPath, "XML");
+            var tempFile = Path.GetTempFileName();
+            var destFile = Path.ChangeExtension(tempFile, "XML");
             File.Copy(path, destFile, true);
 
             SetStringParameter(child, StringAttributeType.MeasurementFile, destFile);
@@ -123,25 +122,21 @@ namespace Obbera.Modules.EasyKool
 
         private void SetStringParameter(IArchiveNode archiveNode, StringAttributeType attribute, string newval)
         {
-            var measure = NodeType.Measurement;
-
             var descriptionStr = Converter.TypeToString(attribute);
             // Always uses the Measurement node description, so it only suits measurement nodes
             // such as the child created above.
-            var para = _explorer.PcExplorer.ExplorerDescription.ObberaArchiveNodeDescriptions[measure].StringParameters.ObberaFrameworkParameters[descriptionStr];
-            var dataCount = archiveNode.GetParameter(para);
-            dataCount.Value = newval;
+            var para = _explorer.PcExplorer.ExplorerDescription.ObberaArchiveNodeDescriptions[NodeType.Measurement].StringParameters.ObberaFrameworkParameters[descriptionStr];
+            var parameter = archiveNode.GetParameter(para);
+            parameter.Value = newval;
 
         }
 
         private void SetDateTimeParameter(IArchiveNode archiveNode, DateTimeAttributeType attribute, DateTime newval)
         {
-            var measure = NodeType.Measurement;
-
             var descriptionStr = Converter.TypeToString(attribute);
-            var para = _explorer.PcExplorer.ExplorerDescription.ObberaArchiveNodeDescriptions[measure].DateTimeParameters.ObberaFrameworkParameters[descriptionStr];
-            var dataCount = archiveNode.GetParameter(para);
-            dataCount.Value = newval;
+            var para = _explorer.PcExplorer.ExplorerDescription.ObberaArchiveNodeDescriptions[NodeType.Measurement].DateTimeParameters.ObberaFrameworkParameters[descriptionStr];
+            var parameter = archiveNode.GetParameter(para);
+            parameter.Value = newval;
         }
 
         public string ImportFilter

@@ -22,7 +22,7 @@ namespace Obbera.Modules.EasyKool
     /// Saves the archive and keeps the measurement files in BasePath in step with the tree: new
     /// files are copied in and deleted nodes lose their file.
     /// </summary>
-    public class PcPersistencyManager : PersistencyManager, IPersistencyManagerFileBased, Obbera.Framework.Archive.DA.Interfaces.IPersistencyManager
+    public class PcPersistencyManager : PersistencyManager, IPersistencyManagerFileBased, IPersistencyManager
     {
         private static readonly ILog Log = LogManager.GetCurrentClassLogger();
 
@@ -62,11 +62,11 @@ namespace Obbera.Modules.EasyKool
 
         private void CopyMeasurementFileToBasePath(ArchiveNodeData nodeData)
         {
-            string str = ArchiveTreeDescription.GetStringValue((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData, StringAttributeType.MeasurementFile);
+            string str = ArchiveTreeDescription.GetStringValue(nodeData, StringAttributeType.MeasurementFile);
 
             if (str == null)
             {
-                Log.ErrorFormat("Error in PcPersistencyManager.Copy:  {0} MeasurementFile empty", ((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData).Name);
+                Log.ErrorFormat("Error in PcPersistencyManager.Copy:  {0} MeasurementFile empty", nodeData.Name);
                 return;
             }
 
@@ -79,17 +79,17 @@ namespace Obbera.Modules.EasyKool
                 // Overwrite is false, so a name collision between GetNewFullPath and the copy
                 // throws.
                 File.Copy(str, destFile, false);
-                ArchiveTreeDescription.SetStringValueToNodeData((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData, StringAttributeType.MeasurementFile, destFile);
+                ArchiveTreeDescription.SetStringValueToNodeData(nodeData, StringAttributeType.MeasurementFile, destFile);
             }
         }
 
         private void DeleteMeasurementFileFromBasePath(ArchiveNodeData nodeData)
         {
-            string str = ArchiveTreeDescription.GetStringValue((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData, StringAttributeType.MeasurementFile);
+            string str = ArchiveTreeDescription.GetStringValue(nodeData, StringAttributeType.MeasurementFile);
 
             if (str == null)
             {
-                Log.ErrorFormat("Error in PcPersistencyManager.Copy:  {0} MeasurementFile empty", ((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData).Name);
+                Log.ErrorFormat("Error in PcPersistencyManager.Copy:  {0} MeasurementFile empty", nodeData.Name);
                 return;
             }
 
@@ -118,17 +118,17 @@ namespace Obbera.Modules.EasyKool
 
         private void CopyAllMeasurementFiles(ArchiveNodeData node)
         {
-            ArchiveTreeDescription.GetStringValue((Obbera.Framework.Archive.DA.ArchiveNodeData)node, StringAttributeType.MeasurementFile);
+            ArchiveTreeDescription.GetStringValue(node, StringAttributeType.MeasurementFile);
 
-            foreach (Obbera.Framework.Archive.DA.Interfaces.IArchiveNodeData archiveNodeData in ((Obbera.Framework.Archive.DA.ArchiveNodeData)node).Children)
+            foreach (IArchiveNodeData archiveNodeData in node.Children)
             {
                 ArchiveNodeData nodeData = (ArchiveNodeData)archiveNodeData;
                 var nodeDescription = ArchiveTreeDescription.ObberaArchiveNodeDescriptions[NodeType.Measurement].FrameworkNodeDescription;
                 // Measurement nodes are handled as leaves. Any other node is searched recursively
                 // for measurements among its children.
-                if (nodeDescription.Data == ((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData).Description)
+                if (nodeDescription.Data == nodeData.Description)
                 {
-                    if (((Obbera.Framework.Archive.DA.ArchiveNodeData)nodeData).Modification != Obbera.Framework.Archive.DA.ModificationData.Delete)
+                    if (nodeData.Modification != ModificationData.Delete)
                     {
                         CopyMeasurementFileToBasePath(nodeData);
                     }
@@ -144,7 +144,7 @@ namespace Obbera.Modules.EasyKool
         #endregion
 
         #region IPersistencyManagerFileBased
-        public Obbera.BusinessObjects.Archive.Interfaces.IObberaArchiveTreeDescription ArchiveTreeDescription
+        public IObberaArchiveTreeDescription ArchiveTreeDescription
         {
             get;
             set;
@@ -169,7 +169,7 @@ namespace Obbera.Modules.EasyKool
             }
         }
 
-        Obbera.Framework.Archive.DA.Interfaces.Description.IArchiveTreeDescriptionData IPersistencyManagerFileBased.TreeDescriptionData
+        IArchiveTreeDescriptionData IPersistencyManagerFileBased.TreeDescriptionData
         {
             get
             {
