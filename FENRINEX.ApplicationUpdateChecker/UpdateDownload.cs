@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Security;
+using System.Threading.Tasks;
 
 namespace FENRINEX.ApplicationUpdateChecker
 {
@@ -16,7 +17,7 @@ namespace FENRINEX.ApplicationUpdateChecker
         private readonly NetworkCredential _credentials;
         private int _maxProgressValue;
         private int _currentProgressValue;
-        private System.Threading.Tasks.Task _notification = System.Threading.Tasks.Task.FromResult(0);
+        private Task _notification = Task.FromResult(0);
 
         public string InstallerDownloadPath { get; private set; }
         public Exception Exception { get; private set; }
@@ -90,18 +91,18 @@ namespace FENRINEX.ApplicationUpdateChecker
                     if (_operationCanceled)
                         break;
 
-                    var maxread = buffer.Length;
+                    var maxRead = buffer.Length;
 
-                    if(_maxProgressValue != 0 && (_currentProgressValue + maxread) > _maxProgressValue)
-                        maxread = _maxProgressValue - _currentProgressValue;
+                    if(_maxProgressValue != 0 && (_currentProgressValue + maxRead) > _maxProgressValue)
+                        maxRead = _maxProgressValue - _currentProgressValue;
 
-                    var readedbytes = originStream.Read(buffer, 0, maxread);
+                    var bytesRead = originStream.Read(buffer, 0, maxRead);
 
-                    if (readedbytes <= 0)
+                    if (bytesRead <= 0)
                         break;
 
-                    stream.Write(buffer, 0, readedbytes);
-                    _currentProgressValue += readedbytes;
+                    stream.Write(buffer, 0, bytesRead);
+                    _currentProgressValue += bytesRead;
 
                     NotifyDownloadProgressUpdated();
                 }
