@@ -16,7 +16,7 @@ namespace AccesstoolLite.Communication
 
         protected override void FromBytes()
         {
-            ErrorCode = ErrorCode.None;
+            ErrorCode = ErrorCode.NoError;
             // The function is the high nibble of byte 3 of the received buffer, so 0xC3 gives
             // 0x0C.
             Funcion = (Funciones)(RawData[3] / 16);

@@ -61,7 +61,7 @@ namespace AccesstoolLite.Communication.Operations.SetDeviceConfiguration
             var errorCode = ((BaseReceiveFrame)receivedFrame).ErrorCode;
 
             // Frame correcta enviada al puerto
-            if (errorCode == Generic.ErrorCode.Ok)
+            if (errorCode == Generic.ErrorCode.NoError)
             {
                 // Notificar que la operación terminó correctamente
                 ComunicationEventManager.Instance.PostMessage(new FrameMessage<SetDeviceConfigurationReceiveFrame>(EVENT_OK, (SetDeviceConfigurationReceiveFrame)receivedFrame));

@@ -34,7 +34,7 @@ namespace AccesstoolLite.Communication.Operations.SetFecha
         private void FrameReceivedCallback(SendFrame sentFrame, ReceiveFrame receivedFrame)
         {
             var errorCode = ((BaseReceiveFrame)receivedFrame).ErrorCode;
-            if (errorCode == ErrorCode.Correcto)
+            if (errorCode == ErrorCode.NoError)
             {
                 ComunicationEventManager.Instance.PostMessage(new FrameMessage<SetFechaReceiveFrame>(EVENT_OK, (SetFechaReceiveFrame)receivedFrame));
                 return;

@@ -63,7 +63,7 @@ namespace AccesstoolLite.Communication.Operations.SetPassword
 
             switch (code)
             {
-                case Generic.ErrorCode.Ninguno:
+                case Generic.ErrorCode.NoError:
                     ComunicationEventManager.Instance.PostMessage(
                         new FrameMessage<SetPasswordReceiveFrame>(EVENT_OK, (SetPasswordReceiveFrame) receivedFrame));
                     break;
